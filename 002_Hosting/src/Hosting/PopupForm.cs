@@ -76,7 +76,7 @@ namespace Hosting
             containingGroupPanel.Location = offset;
         }
 
-        public void ButtonsAddOne(string englishName, bool translateText, Image image)
+        public void ButtonsAddOne(string englishName, bool translateText, Image image = null)
         {
             ButtonsAddOne(englishName, englishName, translateText, image);
         }

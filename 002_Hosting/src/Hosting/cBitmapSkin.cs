@@ -32,7 +32,7 @@ namespace Hosting
                 System.Drawing.Drawing2D.GraphicsPath graphicsPath
                     = CalculateControlGraphicsPath(bmp);
 
-                _form.Region = new Region(graphicsPath);
+                _form.Region = new System.Drawing.Region(graphicsPath);
 
             }
             else if (ctl is Button)
@@ -47,7 +47,7 @@ namespace Hosting
                 System.Drawing.Drawing2D.GraphicsPath graphicsPath
                     = CalculateControlGraphicsPath(bmp);
 
-                _bt.Region = new Region(graphicsPath);
+                _bt.Region = new System.Drawing.Region(graphicsPath);
             }
         }
 

@@ -134,7 +134,7 @@ namespace Hosting
         static public void LoadGameClientExecutePath()
         {
             string sParentDir = cGlobals.GetParentDir();
-            String sSettingsFullname = sParentDir.ToString() + System.IO.Path.DirectorySeparatorChar.ToString() + cPatcherSettings.m_sClientSettings;
+            String sSettingsFullname = sParentDir.ToString() + System.IO.Path.DirectorySeparatorChar.ToString() + cPatcherSettings.m_sClientSettings.Replace('\\', System.IO.Path.DirectorySeparatorChar);
 
             Dictionary<string, cGlobals.sFunctor>   InterfaceList = new Dictionary<string, cGlobals.sFunctor>(1);
             {

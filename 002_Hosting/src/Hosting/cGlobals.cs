@@ -7,7 +7,6 @@ using System.Linq;
 using System.Text;
 using System.Reflection;
 using System.Windows.Forms;
-using StyleMessageBox;
 using System.Text.RegularExpressions;
 using System.Runtime.InteropServices;
 using System.Globalization;
@@ -602,7 +601,7 @@ namespace Hosting
             DirectoryInfo di = Directory.GetParent(APPLICATION_DIRECTORY);
             if(null != di)
             {
-                sCurrentDir = di.FullName.ToUpper();
+                sCurrentDir = di.FullName;
             }
             return sCurrentDir;
         }

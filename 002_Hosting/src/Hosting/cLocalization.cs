@@ -180,11 +180,12 @@ namespace Hosting
 					// Destroy must run before the loads so the previous table is saved into
 					// m_strLocalizationOld, which ExchangeWords needs for translating back.
 					cLocalization.Destroy();
+					cLocalizationTable.Initialize();
 					cLocalization.InitLanguage(sMetaRootLanguageFolder);
 					// The meta language loads first as a base. The chosen language then overwrites
 					// matching keys, and any key it lacks keeps the base text.
 					cLocalization.Load(sMetaRootLanguageFolder, sMetaLanguage);
-					if(sMetaLanguage!=sLanguage)
+					if(!string.Equals(sMetaLanguage, sLanguage, StringComparison.OrdinalIgnoreCase))
 						cLocalization.Load(sMetaRootLanguageFolder, sLanguage);
 				}
 			}

@@ -982,7 +982,7 @@ namespace Hosting
 				{
 					list.Add("user:" + Program.ArcUsername);
 				}
-				_ = cGlobals.StartProcess(cGlobals.LAUNCHER_TEMP_FILE_NAME, list.ToArray());
+				cGlobals.StartProcess(cGlobals.LAUNCHER_TEMP_FILE_NAME, list.ToArray());
 			}
 			catch (Exception ex)
 			{
@@ -1480,7 +1480,10 @@ namespace Hosting
 				}));
 				foreach (cUISettings.etButtons etButtons in Enum.GetValues(typeof(cUISettings.etButtons)))
 				{
-					cUISettings.cStaticResource.GetButton(etButtons).LoadBitmaps();
+					if (etButtons < cUISettings.etButtons.MAX)
+					{
+						cUISettings.cStaticResource.GetButton(etButtons).LoadBitmaps();
+					}
 				}
 				this.m_bmpErrorStartButton = cMain.LoadBitmap(cUISettings.m_sStartButtonError);
 				this.m_bmpDisableRepairButton = cMain.LoadBitmap(cUISettings.m_sDisableRepairButton);
@@ -1635,6 +1638,7 @@ namespace Hosting
 		/// </summary>
 		public static Bitmap LoadBitmap(string sFilename)
 		{
+			sFilename = sFilename.Replace('\\', Path.DirectorySeparatorChar);
 			string relativeLanguagePath = cMain.GetRelativeLanguagePath();
 			string text = relativeLanguagePath + Path.DirectorySeparatorChar.ToString() + sFilename;
 			if (File.Exists(text))
@@ -1674,6 +1678,7 @@ namespace Hosting
 		}
 		private Image LoadImage(string sFilename)
 		{
+			sFilename = sFilename.Replace('\\', Path.DirectorySeparatorChar);
 			string text = string.Concat(new string[]
 			{
 				cGlobals.APPLICATION_DIRECTORY,

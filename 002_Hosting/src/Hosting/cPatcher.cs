@@ -372,7 +372,7 @@ namespace Hosting
             string ret = "";
             try
             {
-                string logs_path = Path.Combine(m_dlClient.m_sRootDirname, "Saved\\Logs");
+                string logs_path = Path.Combine(m_dlClient.m_sRootDirname, "Saved\\Logs".Replace('\\', Path.DirectorySeparatorChar));
 
                 DateTime date_repair_trigger = DateTime.MinValue;
 
@@ -898,6 +898,8 @@ namespace Hosting
         {
             try
             {
+                sFrom = sFrom.Replace('\\', Path.DirectorySeparatorChar);
+                sTO = sTO.Replace('\\', Path.DirectorySeparatorChar);
                 bool bExistFrom = false;
                 if (File.Exists(sFrom))
                 {

@@ -116,9 +116,7 @@ namespace Hosting
 						if (null != strValue)
 						{
 							string strPath = cGlobals.GetParentDir();
-							// Only the stored value is upper-cased, so a match needs GetParentDir
-							// to return the folder already in upper case.
-							if (strPath == strValue.ToUpper())
+							if (strPath.ToUpper() == strValue.ToUpper())
 							{
 								cand_parents.Add(strSubPath);
 							}

@@ -783,9 +783,9 @@ namespace Hosting
 
 				void test13()
 				{
-					string test = cLanguageIdentifier.Convert(cLanguageIdentifier.etPrimeLang.JAPANESE).ToString();
-					string test2 = cLanguageIdentifier.Convert(cLanguageIdentifier.etPrimeLang.KOREAN).ToString();
-					string test3 = cLanguageIdentifier.Convert(cLanguageIdentifier.etPrimeLang.ENGLISH).ToString();
+					string test = cLanguageIdentifier.Convert(cLanguageIdentifier.etPrimeLang.LANG_JAPANESE).ToString();
+					string test2 = cLanguageIdentifier.Convert(cLanguageIdentifier.etPrimeLang.LANG_KOREAN).ToString();
+					string test3 = cLanguageIdentifier.Convert(cLanguageIdentifier.etPrimeLang.LANG_ENGLISH).ToString();
 
 					cLog.Write(test.Replace("_", ""));
 					cLog.Write(test2.Replace("_", ""));

@@ -27,7 +27,7 @@ namespace TPIManager
         /// </summary>
         public ThirdParyInstallerManager(string tpiPath)
         {
-            string filename = tpiPath + @"\TPI.XML";
+            string filename = (tpiPath + @"\TPI.XML").Replace('\\', System.IO.Path.DirectorySeparatorChar);
 
             m_installers = new List<KeyValuePair<string, string>>();
             // Parsing happens here, so a missing or malformed TPI.XML throws out of the
@@ -120,8 +120,8 @@ namespace TPIManager
                     // A DLL that fails to load returns null. That entry is skipped without raising
                     // InstallationSkipped, and its load error has already been sent through
                     // DeploymentError.
-                    IThirdPartyInstaller installer = LoadFromDLL(m_tpiPath + @"\" +
-                                                                    pair.Key);
+                    IThirdPartyInstaller installer = LoadFromDLL((m_tpiPath + @"\" +
+                                                                    pair.Key).Replace('\\', System.IO.Path.DirectorySeparatorChar));
                     if (installer != null)
                     {
                         if (forceInstallation || !installer.IsInstalled())
@@ -137,8 +137,8 @@ namespace TPIManager
                                 installer.InstallationError += new EventHandler<TPI.InstallationErrorEventArgs>(OnInstallationError);
 
                                 // Install.
-                                installer.Install(m_tpiPath + @"\" +
-                                                    pair.Value);
+                                installer.Install((m_tpiPath + @"\" +
+                                                    pair.Value).Replace('\\', System.IO.Path.DirectorySeparatorChar));
                             }
                             else
                             {
