@@ -2880,7 +2880,7 @@ namespace Hosting
 			this.AcceptButton = this.btnStart;
 			this.AutoScaleMode = AutoScaleMode.None;
 			this.BackColor = Color.Silver;
-			this.BackgroundImageLayout = ImageLayout.None;
+			this.BackgroundImageLayout = ImageLayout.Tile;
 			this.ClientSize = new Size(539, 476);
 			this.Controls.Add(this.btnRepair);
 			this.Controls.Add(this.btnRegion);
