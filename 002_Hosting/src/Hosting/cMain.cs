@@ -380,6 +380,7 @@ namespace Hosting
 		private void StopPatchError(string strText)
 		{
 			this.StopUpdating(false);
+			cGlobals.eLauncherProgressionState = etLauncherProgressionState.PATCHERROR;
 			cPatcherSettings.m_bLogReportEnabled = false;
 			cStats.Print();
 			cLog.Error(strText);

@@ -780,6 +780,10 @@ namespace Hosting
 
                 cGlobals.SetThreadExecutionState(cGlobals.EXECUTION_STATE.ES_CONTINUOUS);
 
+                if ("error" != sStatus)
+                {
+                    cGlobals.eLauncherProgressionState = etLauncherProgressionState.PATCHINGCOMPLETE;
+                }
                 UpdateStatus(etStatusCode.STATUS_CLIENT_UPDATE_COMPLETED, sStatus);
             }
         }

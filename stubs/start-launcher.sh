@@ -1,0 +1,41 @@
+#!/bin/bash
+# Builds the launcher and the stand-in patch server, publishes a small sample patch set, serves
+# it on 127.0.0.1:${PORT:-8080} and starts the launcher from build/game/Launcher.
+# The game folder starts with one outdated file, one missing file and one ignored file.
+set -euo pipefail
+cd "$(dirname "$0")/.."
+PORT=${PORT:-8080}
+dotnet build 002_Hosting -v q -nologo
+dotnet build stubs/PatchServer -v q -nologo
+SERVER="mono $PWD/stubs/PatchServer/bin/Debug/net48/PatchServer.exe"
+rm -rf build && mkdir -p build/sample/Launcher build/server
+cp -r 002_Hosting/bin/Debug/net48/. build/sample/Launcher
+sed -i "s|127.0.0.1:8080|127.0.0.1:$PORT|; s|CrashReportURL=\"\"|CrashReportURL=\"http://127.0.0.1:$PORT/report\"|; s|LogReportURL=\"\"|LogReportURL=\"http://127.0.0.1:$PORT/report\"|" build/sample/Launcher/environment.config
+# The sample client
+cd build/sample
+mkdir -p Binaries/Win64 STFUGame/Config Engine/Config
+echo "sample game binary" > Binaries/Win64/STFU.dat
+echo "sample readme" > Binaries/readme.txt
+printf '[Game]\nName=Sample\n' > STFUGame/Config/DefaultGame.ini
+printf '[Engine]\nQuality=High\n' > Engine/Config/BaseEngine.ini
+echo "server copy" > Binaries/dxdiag.txt
+cd ../..
+$SERVER build build/sample build/server Launcher 1.0.0.1 Launcher
+$SERVER build build/sample build/server Client 1.0.0.1 Binaries STFUGame Engine TPI
+mkdir -p build/server/Environment/NA build/server/Armas build/server/notes
+printf '[Environment]\nRegion=NA\n' > build/server/Environment/NA/EnvironmentGame.ini
+echo "latest" > build/server/Armas/ArmasLatest.dat
+echo "link" > build/server/Armas/ArmasLink.dat
+echo "<html><body><h1>Patch notes</h1><p>Sample patch 1.0.0.1</p></body></html>" > build/server/notes/en-US.html
+echo "<html><body><h1>Список изменений</h1><p>Пример обновления 1.0.0.1</p></body></html>" > build/server/notes/ru-RU.html
+# The installed game: everything but one file, one file outdated, the ignored file changed
+mkdir -p build/game && cp -r build/sample/. build/game
+rm build/game/Engine/Config/BaseEngine.ini
+echo "old readme" > build/game/Binaries/readme.txt
+echo "local copy, never patched" > build/game/Binaries/dxdiag.txt
+$SERVER serve build/server "$PORT" > build/server.log 2>&1 &
+SERVER_PID=$!
+trap 'kill $SERVER_PID' EXIT
+cd build/game/Launcher
+if [ -n "${DISPLAY:-}" ]; then RUN=""; else RUN="xvfb-run -a"; fi
+LD_LIBRARY_PATH=$PWD $RUN mono STFULauncher.exe "$@"
