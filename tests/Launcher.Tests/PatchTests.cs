@@ -169,5 +169,42 @@ namespace Launcher.Tests
 				Assert.Equal("launcher file", File.ReadAllText(rig.GameFile("Launcher/launcher.txt")));
 			}
 		}
+
+		private static string LogText()
+		{
+			cLog.Flush();
+			using (FileStream fs = new FileStream(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, cLog.Filename), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+			using (StreamReader reader = new StreamReader(fs))
+			{
+				return reader.ReadToEnd();
+			}
+		}
+
+		[Fact]
+		public void PatchtestChecksEveryFileOfTheManifestOnTheServer()
+		{
+			using (PatchRig rig = new PatchRig())
+			{
+				int start = LogText().Length;
+				Program.Main(new[] { "-patchtest", rig.BaseUrl + "/Client1.0.0.1.xml.zip", "GET" });
+				string log = LogText().Substring(start);
+				Assert.Contains("recognized Client patch", log);
+				Assert.Contains("END: SUCCESS", log);
+			}
+		}
+
+		[Fact]
+		public void PatchtestListsAMissingFileAsFailed()
+		{
+			using (PatchRig rig = new PatchRig())
+			{
+				File.Delete(Path.Combine(rig.Server, "Client1.0.0.1", "Binaries", "readme.txt.zip"));
+				int start = LogText().Length;
+				Program.Main(new[] { "-patchtest", rig.BaseUrl + "/Client1.0.0.1.xml.zip" });
+				string log = LogText().Substring(start);
+				Assert.Contains("FAILED  StatusDownload: Binaries\\readme.txt", log);
+				Assert.Contains("END: ERROR", log);
+			}
+		}
 	}
 }

@@ -546,6 +546,8 @@ namespace Hosting
                             return true;
 
                         case "-patchtest":
+                            cPatchtest.Run(args);
+                            break;
                         case "-t":
                         case "-test":
                             break;
