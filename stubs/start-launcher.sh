@@ -7,6 +7,7 @@ cd "$(dirname "$0")/.."
 PORT=${PORT:-8080}
 dotnet build 002_Hosting -v q -nologo
 dotnet build stubs/PatchServer -v q -nologo
+dotnet build stubs/Game -v q -nologo
 SERVER="mono $PWD/stubs/PatchServer/bin/Debug/net48/PatchServer.exe"
 rm -rf build && mkdir -p build/sample/Launcher build/server
 cp -r 002_Hosting/bin/Debug/net48/. build/sample/Launcher
@@ -14,7 +15,7 @@ sed -i "s|127.0.0.1:8080|127.0.0.1:$PORT|; s|CrashReportURL=\"\"|CrashReportURL=
 # The sample client
 cd build/sample
 mkdir -p Binaries/Win64 STFUGame/Config Engine/Config
-echo "sample game binary" > Binaries/Win64/STFU.dat
+cp ../../stubs/Game/bin/Debug/net48/STFU.exe Binaries/Win64/
 echo "sample readme" > Binaries/readme.txt
 printf '[Game]\nName=Sample\n' > STFUGame/Config/DefaultGame.ini
 printf '[Engine]\nQuality=High\n' > Engine/Config/BaseEngine.ini

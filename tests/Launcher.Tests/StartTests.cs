@@ -1,0 +1,54 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Hosting;
+using Xunit;
+
+namespace Launcher.Tests
+{
+	/// <summary>
+	/// Start, as the main window's button runs it, with the stand-in game in the game folder.
+	/// </summary>
+	public class StartTests
+	{
+		[Fact]
+		public void StartWithABackgroundPatchRunsTheGameMinimisedAndResumesTheDownloadWhenItExits()
+		{
+			GameInstallationRegistry.Init();
+			string game = cGlobals.GetParentDir();
+			string exe = Path.Combine(game, "Binaries", "Win64", "STFU.exe");
+			string commandLine = Path.Combine(game, "Binaries", "Win64", "commandline.txt");
+			Directory.CreateDirectory(Path.GetDirectoryName(exe));
+			File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "STFU.exe"), exe, true);
+			File.Delete(commandLine);
+			try
+			{
+				using (cMain main = new cMain())
+				{
+					main.Patcher.Init(null, game);
+					// The region's environment file is in place, so Start does not warn.
+					RegionSelection.EnvironmentGameTempPathsPerRegion[RegionSelection.PlayerChoices[0]] = Path.GetTempFileName();
+					RegionSelection.EnvironmentGameCopyTargetPath = Path.Combine(game, "STFUGame", "Config", "EnvironmentGame.ini");
+					RegionSelection.CopyEnvironmentGameForRegionInToPlace(RegionSelection.PlayerChoices[0]);
+					main.Patcher.IsBGDownloadAvailable = true;
+					main.Patcher.m_StartBackgroundDownload = new ManualResetEvent(false);
+
+					typeof(cMain).GetMethod("btnStart_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(main, new object[] { null, EventArgs.Empty });
+
+					Assert.Equal(FormWindowState.Minimized, main.WindowState);
+					Assert.Equal(etLauncherProgressionState.LAUCHINGGAME, cGlobals.eLauncherProgressionState);
+					Assert.True(main.Patcher.m_bIsBlockRepairAfterClientLaunch);
+					Assert.True(main.Patcher.m_StartBackgroundDownload.WaitOne(30000));
+					Assert.Equal(etApplicationState.RUNNING, cGlobals.eApplicationState);
+					Assert.Equal("-language=INT", File.ReadAllText(commandLine).Trim());
+				}
+			}
+			finally
+			{
+				File.Delete(exe);
+			}
+		}
+	}
+}
