@@ -23,6 +23,12 @@ echo "server copy" > Binaries/dxdiag.txt
 cd ../..
 $SERVER build build/sample build/server Launcher 1.0.0.1 Launcher
 $SERVER build build/sample build/server Client 1.0.0.1 Binaries STFUGame Engine TPI
+# SELF_UPDATE=1: the server also publishes a newer launcher, the same build with one changed file
+if [ "${SELF_UPDATE:-}" = 1 ]; then
+  cp -r build/sample/Launcher build/newer && echo "<!-- 1.0.0.2 -->" >> build/newer/launcher.config
+  mkdir -p build/newer-src && mv build/newer build/newer-src/Launcher
+  $SERVER build build/newer-src build/server Launcher 1.0.0.2 Launcher
+fi
 mkdir -p build/server/Environment/NA build/server/Armas build/server/notes
 printf '[Environment]\nRegion=NA\n' > build/server/Environment/NA/EnvironmentGame.ini
 echo "latest" > build/server/Armas/ArmasLatest.dat
@@ -38,5 +44,7 @@ $SERVER serve build/server "$PORT" > build/server.log 2>&1 &
 SERVER_PID=$!
 trap 'kill $SERVER_PID' EXIT
 cd build/game/Launcher
-if [ -n "${DISPLAY:-}" ]; then RUN=""; else RUN="xvfb-run -a"; fi
-LD_LIBRARY_PATH=$PWD $RUN mono STFULauncher.exe "$@"
+# The display is kept until the launchers of a self-update restart have exited too.
+RUN='mono STFULauncher.exe "$@"; while pgrep -f "STFULauncher(_Temp)?.exe" > /dev/null; do sleep 1; done'
+export LD_LIBRARY_PATH=$PWD
+if [ -n "${DISPLAY:-}" ]; then sh -c "$RUN" launcher "$@"; else xvfb-run -a sh -c "$RUN" launcher "$@"; fi
