@@ -109,14 +109,6 @@ namespace Microsoft.Web.WebView2.WinForms
             return Task.FromResult(0);
         }
 
-        /// <summary>
-        /// The text of the last page shown, or of the error.
-        /// </summary>
-        public string PageText
-        {
-            get { return m_Text.Text; }
-        }
-
         private void ShowText(string text)
         {
             if (IsHandleCreated)
