@@ -50,5 +50,24 @@ namespace Launcher.Tests
 				File.Delete(exe);
 			}
 		}
+
+		[Fact]
+		public void StartWithoutAGameExecutableSaysFileNotFoundAndStaysInTheErrorState()
+		{
+			GameInstallationRegistry.Init();
+			using (cMain main = new cMain())
+			{
+				main.Patcher.Init(null, cGlobals.GetParentDir());
+				RegionSelection.EnvironmentGameTempPathsPerRegion[RegionSelection.PlayerChoices[0]] = Path.GetTempFileName();
+				RegionSelection.EnvironmentGameCopyTargetPath = Path.Combine(Path.GetTempPath(), "EnvironmentGame.ini");
+				RegionSelection.CopyEnvironmentGameForRegionInToPlace(RegionSelection.PlayerChoices[0]);
+
+				typeof(cMain).GetMethod("btnStart_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(main, new object[] { null, EventArgs.Empty });
+
+				Assert.StartsWith(cLocalizationTable.FileNotFound + " ", LauncherFormTests.Field<Label>(main, "lblStatus").Text);
+				Assert.False(LauncherFormTests.Field<Button>(main, "btnStart").Enabled);
+				Assert.Equal(etLauncherProgressionState.PATCHERROR, cGlobals.eLauncherProgressionState);
+			}
+		}
 	}
 }
