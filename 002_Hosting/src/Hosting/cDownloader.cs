@@ -100,6 +100,14 @@ namespace Hosting
 			return Path.Combine(m_sRootDirname, ToDisk(sRelative));
 		}
 
+		/// <summary>
+		/// The root-relative name, with backslashes, of a file under the root.
+		/// </summary>
+		private string ToRelative(string sFile)
+		{
+			return sFile.Substring(m_sRootDirname.Length).TrimStart(Path.DirectorySeparatorChar).Replace(Path.DirectorySeparatorChar, '\\');
+		}
+
 		public string GetDownloadDirname()
 		{
 			return Path.Combine(DownloadsDirname, m_sDelimitName + PatchVersion);
@@ -280,7 +288,7 @@ namespace Hosting
 				int nJob = 0;
 				foreach (string sFile in lFiles)
 				{
-					string sRelative = sFile.Substring(m_sRootDirname.Length).TrimStart(Path.DirectorySeparatorChar).Replace(Path.DirectorySeparatorChar, '\\');
+					string sRelative = ToRelative(sFile);
 					Status(etStatusCode.PROGRESS_JOBS_UPDATE, (++nJob).ToString());
 					if (cGlobals.IgnoreList(sRelative, cGlobals.aIgnoreList))
 						continue;
@@ -647,9 +655,11 @@ namespace Hosting
 			Stopwatch watch = Stopwatch.StartNew();
 			long nDownloaded = 0;
 			int nPatched = 0;
+			int nListed = 0;
 			try
 			{
 				Hashtable files = m_DownloadFileHash.Get(false);
+				nListed = files.Count;
 				long nTotal = 0;
 				foreach (cXmlElementPatching xe in files.Values)
 					nTotal += cConvertType.Value<long>(xe.m_sDownloadSize);
@@ -714,7 +724,8 @@ namespace Hosting
 			}
 			finally
 			{
-				if (bApply && 0 < nPatched)
+				// A pass that stops part way still records the files it applied.
+				if (bApply && 0 < nPatched && nPatched < nListed)
 					WriteLocalManifest();
 				cStats.IDictionary<cStats.etOverall, string>.Update(cStats.etOverall.FILE_PATCHED, nPatched.ToString(), ref Stats.m_dicOverall);
 				Stats.Accumulate(cStats.etHttp.SPEND_TIME, watch.Elapsed.Ticks);
@@ -858,7 +869,7 @@ namespace Hosting
 				cGlobals.GenerateFileList(RootPath(sDir), ref lFiles);
 				foreach (string sFile in lFiles)
 				{
-					string sRelative = sFile.Substring(m_sRootDirname.Length).TrimStart(Path.DirectorySeparatorChar).Replace(Path.DirectorySeparatorChar, '\\');
+					string sRelative = ToRelative(sFile);
 					if (cGlobals.aPackageExtensions.Contains(Path.GetExtension(sFile).ToLower())
 						&& !cGlobals.aPackageIgnore.Contains(Path.GetFileName(sFile))
 						&& !m_dicManifest.ContainsKey(sRelative))
