@@ -170,7 +170,7 @@ namespace Launcher.Tests
 			}
 		}
 
-		private static string LogText()
+		internal static string LogText()
 		{
 			cLog.Flush();
 			using (FileStream fs = new FileStream(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, cLog.Filename), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
