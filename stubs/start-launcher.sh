@@ -1,17 +1,18 @@
 #!/bin/bash
-# Builds the launcher and the stand-in patch server, publishes a small sample patch set, serves
-# it on 127.0.0.1:${PORT:-8080} and starts the launcher from build/game/Launcher.
+# Builds the launcher, BugReport and the stand-in patch server, publishes a small sample patch set,
+# serves it on 127.0.0.1:${PORT:-8080} and starts the launcher from build/game/Launcher.
 # The game folder starts with one outdated file, one missing file and one ignored file.
 set -euo pipefail
 cd "$(dirname "$0")/.."
 PORT=${PORT:-8080}
 dotnet build 002_Hosting -v q -nologo
+dotnet build 001_BugReport -v q -nologo
 dotnet build stubs/PatchServer -v q -nologo
 dotnet build stubs/Game -v q -nologo
 SERVER="mono $PWD/stubs/PatchServer/bin/Debug/net48/PatchServer.exe"
 rm -rf build && mkdir -p build/sample/Launcher build/server
 cp -r 002_Hosting/bin/Debug/net48/. build/sample/Launcher
-sed -i "s|127.0.0.1:8080|127.0.0.1:$PORT|; s|CrashReportURL=\"\"|CrashReportURL=\"http://127.0.0.1:$PORT/report\"|; s|LogReportURL=\"\"|LogReportURL=\"http://127.0.0.1:$PORT/report\"|" build/sample/Launcher/environment.config
+sed -i "s|127.0.0.1:8080|127.0.0.1:$PORT|; s|CrashReportURL=\"\"|CrashReportURL=\"http://127.0.0.1:$PORT/report\"|; s|LogReportURL=\"\"|LogReportURL=\"http://127.0.0.1:$PORT/report\"|; s|Reporter=\"\"|Reporter=\"STFU Launcher\"|g; s|LogReportEnabled=\"False\"|LogReportEnabled=\"True\"|" build/sample/Launcher/environment.config
 # The sample client
 cd build/sample
 mkdir -p Binaries/Win64 STFUGame/Config Engine/Config

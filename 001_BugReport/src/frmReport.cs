@@ -11,7 +11,7 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
 using ICSharpCode.SharpZipLib.Zip;
-using ICSharpCode.SharpZipLib.Checksums;
+using ICSharpCode.SharpZipLib.Checksum;
 
 using BugReport.Properties;
 using Hosting;
@@ -740,7 +740,7 @@ namespace BugReport
 
 		private void GetSelectedLanguageFromWindowRegistry()
 		{
-			ChangeToSelectedLanguage(cSelectLanguageGame.GetRegistryLanguage("English"));
+			ChangeToSelectedLanguage(GameInstallationRegistry.GetRegistryLanguage("English"));
 		}
 
 		private void InitialiseLogging()
@@ -923,7 +923,9 @@ namespace BugReport
 			this.tableLayoutPanel1.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle());
 			this.tableLayoutPanel1.Controls.Add(this.linkViewData, 0, 1);
 			this.tableLayoutPanel1.Controls.Add(this.lblLowerDesc, 0, 0);
-			this.tableLayoutPanel1.Controls.Add(this.label2, 1, 2);
+			// label2 spans both columns from the first, where it is drawn (Mono's layout refuses a
+			// span that runs past the last column).
+			this.tableLayoutPanel1.Controls.Add(this.label2, 0, 2);
 			this.tableLayoutPanel1.Controls.Add(this.label1, 1, 1);
 			this.tableLayoutPanel1.Location = new System.Drawing.Point(3, 3);
 			this.tableLayoutPanel1.Name = "tableLayoutPanel1";

@@ -252,7 +252,7 @@ namespace Hosting
 		/// unchanged before that. bEnglishToX swaps old-table text for current-table text, and
 		/// false swaps it the other way.
 		/// </summary>
-		public static string ExchangeWords(string strOri, bool bEnglishToX)
+		public static string ExchangeWords(string strOri, bool bEnglishToX = true)
 		{
 			string str = strOri;
 

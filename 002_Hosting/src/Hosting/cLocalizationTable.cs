@@ -90,6 +90,21 @@ namespace Hosting
 
 		static string sCleaningUpOldFiles;
 
+		static string sMsgBoxInvalid_command_line_parameters;
+		static string sReporter;
+		static string sTitle;
+		static string sfrmReport_lblTitle;
+		static string sfrmReport_lblLowerDesc;
+		static string sfrmReport_linkViewData;
+		static string sfrmReport_label1;
+		static string sfrmReport_label2;
+		static string sSendReportProgress1;
+		static string sSendReportProgress2;
+		static string sSendReportProgress3;
+		static string sSendReportProgress4;
+		static string sMsgBoxUnable_to_delete;
+		static string sMsgBoxUnable_to_create;
+
 		#endregion
 
 		/// <summary>
@@ -182,6 +197,21 @@ namespace Hosting
 
 			sCleaningUpOldFiles = "Cleaning up old files";
 
+			sMsgBoxInvalid_command_line_parameters = "Invalid command line parameters.";
+			sReporter = "STFU Bug Reporter";
+			sTitle = "STFU Error Report";
+			sfrmReport_lblTitle = "STFU has encountered a problem. We are sorry for the inconvenience.";
+			sfrmReport_lblLowerDesc = "Please tell us about this problem. We have created an error report that you can send to help us improve STFU. We will treat this report as confidential and anonymous.";
+			sfrmReport_linkViewData = "Click here";
+			sfrmReport_label1 = "to see what data this error report contains.";
+			sfrmReport_label2 = "What were you doing when the problem happened?";
+			sSendReportProgress1 = "Preparing the report";
+			sSendReportProgress2 = "Compressing the attached files";
+			sSendReportProgress3 = "Sending the report";
+			sSendReportProgress4 = "Waiting for the server's answer";
+			sMsgBoxUnable_to_delete = "Unable to delete ";
+			sMsgBoxUnable_to_create = "Unable to create ";
+
 			cLocalizationTable.Initialize();
 		}
 
@@ -263,6 +293,20 @@ namespace Hosting
 				cLocalization.Add("sRussian", sRussian);
 				cLocalization.Add("sSpanish", sSpanish);
 				cLocalization.Add("sCleaningUpOldFiles", sCleaningUpOldFiles);
+				cLocalization.Add("sMsgBoxInvalid_command_line_parameters", sMsgBoxInvalid_command_line_parameters);
+				cLocalization.Add("sReporter", sReporter);
+				cLocalization.Add("sTitle", sTitle);
+				cLocalization.Add("sfrmReport_lblTitle", sfrmReport_lblTitle);
+				cLocalization.Add("sfrmReport_lblLowerDesc", sfrmReport_lblLowerDesc);
+				cLocalization.Add("sfrmReport_linkViewData", sfrmReport_linkViewData);
+				cLocalization.Add("sfrmReport_label1", sfrmReport_label1);
+				cLocalization.Add("sfrmReport_label2", sfrmReport_label2);
+				cLocalization.Add("sSendReportProgress1", sSendReportProgress1);
+				cLocalization.Add("sSendReportProgress2", sSendReportProgress2);
+				cLocalization.Add("sSendReportProgress3", sSendReportProgress3);
+				cLocalization.Add("sSendReportProgress4", sSendReportProgress4);
+				cLocalization.Add("sMsgBoxUnable_to_delete", sMsgBoxUnable_to_delete);
+				cLocalization.Add("sMsgBoxUnable_to_create", sMsgBoxUnable_to_create);
 			}
 			catch(Exception exception)
 			{
@@ -604,6 +648,75 @@ namespace Hosting
 		public static string CleaningUpOldFiles
 		{
 			get { return cLocalization.Get("sCleaningUpOldFiles"); }
+		}
+		public static string MsgBoxInvalid_command_line_parameters
+		{
+			get { return cLocalization.Get("sMsgBoxInvalid_command_line_parameters"); }
+		}
+
+		public static string Reporter
+		{
+			get { return cLocalization.Get("sReporter"); }
+		}
+
+		public static string Title
+		{
+			get { return cLocalization.Get("sTitle"); }
+		}
+
+		public static string frmReport_lblTitle
+		{
+			get { return cLocalization.Get("sfrmReport_lblTitle"); }
+		}
+
+		public static string frmReport_lblLowerDesc
+		{
+			get { return cLocalization.Get("sfrmReport_lblLowerDesc"); }
+		}
+
+		public static string frmReport_linkViewData
+		{
+			get { return cLocalization.Get("sfrmReport_linkViewData"); }
+		}
+
+		public static string frmReport_label1
+		{
+			get { return cLocalization.Get("sfrmReport_label1"); }
+		}
+
+		public static string frmReport_label2
+		{
+			get { return cLocalization.Get("sfrmReport_label2"); }
+		}
+
+		public static string SendReportProgress1
+		{
+			get { return cLocalization.Get("sSendReportProgress1"); }
+		}
+
+		public static string SendReportProgress2
+		{
+			get { return cLocalization.Get("sSendReportProgress2"); }
+		}
+
+		public static string SendReportProgress3
+		{
+			get { return cLocalization.Get("sSendReportProgress3"); }
+		}
+
+		public static string SendReportProgress4
+		{
+			get { return cLocalization.Get("sSendReportProgress4"); }
+		}
+
+		public static string MsgBoxUnable_to_delete
+		{
+			get { return cLocalization.Get("sMsgBoxUnable_to_delete"); }
+		}
+
+		public static string MsgBoxUnable_to_create
+		{
+			get { return cLocalization.Get("sMsgBoxUnable_to_create"); }
 		}
 	}
 }

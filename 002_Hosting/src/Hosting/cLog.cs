@@ -691,7 +691,7 @@ namespace Hosting
 					string	sReportArgs = @" -url """ + cPatcherSettings.m_sLogReportURL +
 						@""" -type log -reporter """ + cPatcherSettings.m_sLogReportReporter + @""" -summary """ + EscapeArgument( sAddSummary ) + @"""" +
 						@" -description """ + EscapeArgument( sDescription ) + @"""" +
-                        @" -file ""launcher.log"" -quiet """;
+                        @" -file ""launcher.log"" -quiet";
 
 					Report( @"REPORT LOG", sAddSummary, sDescription, sReportArgs );
 					bIsSentLogReport = true;
