@@ -9,6 +9,8 @@ dotnet build 002_Hosting -v q -nologo
 dotnet build 001_BugReport -v q -nologo
 dotnet build stubs/PatchServer -v q -nologo
 dotnet build stubs/Game -v q -nologo
+dotnet build tests/SampleInstaller -v q -nologo
+dotnet build tests/SampleSetup -v q -nologo
 SERVER="mono $PWD/stubs/PatchServer/bin/Debug/net48/PatchServer.exe"
 rm -rf build && mkdir -p build/sample/Launcher build/server
 cp -r 002_Hosting/bin/Debug/net48/. build/sample/Launcher
@@ -21,6 +23,9 @@ echo "sample readme" > Binaries/readme.txt
 printf '[Game]\nName=Sample\n' > STFUGame/Config/DefaultGame.ini
 printf '[Engine]\nQuality=High\n' > Engine/Config/BaseEngine.ini
 echo "server copy" > Binaries/dxdiag.txt
+# The third-party installer of the tests (SAMPLE_SETUP_EXIT=1: it asks for a reboot)
+mkdir -p TPI
+cp ../../tests/SampleInstaller/bin/Debug/net48/{SampleInstaller.dll,TPI.XML} ../../tests/SampleSetup/bin/Debug/net48/SampleSetup.exe TPI/
 cd ../..
 $SERVER build build/sample build/server Launcher 1.0.0.1 Launcher
 $SERVER build build/sample build/server Client 1.0.0.1 Binaries STFUGame Engine TPI

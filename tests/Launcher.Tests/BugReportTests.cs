@@ -25,15 +25,16 @@ namespace Launcher.Tests
 		}
 
 		/// <summary>
-		/// Runs a handler of the form on a thread of its own, as BugReport's main thread: its
-		/// Application.Exit ends the message loops of that thread only.
+		/// Runs what shows modal windows on a thread of its own: Mono posts the quit of an earlier
+		/// Application.Exit (BugReport's Send) to the thread that first opened a window, where it
+		/// would end the next modal loop at once.
 		/// </summary>
-		private static void Click(frmReport report, string handler, EventArgs args = null)
+		internal static void OnOwnThread(Action action)
 		{
 			Exception error = null;
 			Thread thread = new Thread(() =>
 			{
-				try { typeof(frmReport).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(report, new object[] { null, args ?? EventArgs.Empty }); }
+				try { action(); }
 				catch (Exception e) { error = e; }
 			});
 			thread.SetApartmentState(ApartmentState.STA);
@@ -42,20 +43,31 @@ namespace Launcher.Tests
 			Assert.Null(error);
 		}
 
+		private static void Click(frmReport report, string handler, EventArgs args = null)
+		{
+			OnOwnThread(() => typeof(frmReport).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(report, new object[] { null, args ?? EventArgs.Empty }));
+		}
+
 		/// <summary>
-		/// Once a modal window of type T is up, reads it and closes it.
+		/// Once a modal window of type T (and with the title given) is up, reads it and closes it
+		/// unless the read answered it.
 		/// </summary>
-		private static void WhenShown<T>(Action<T> read) where T : Form
+		internal static void WhenShown<T>(Action<T> read, string title = null) where T : Form
 		{
 			EventHandler idle = null;
 			idle = (sender, e) =>
 			{
-				T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+				T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && (title == null || f.Text == title));
 				if (form == null)
 					return;
 				Application.Idle -= idle;
-				read(form);
-				form.Close();
+				// Idle may come from another thread's loop: the window is handled on its own.
+				form.BeginInvoke((MethodInvoker)delegate
+				{
+					read(form);
+					if (form.DialogResult == DialogResult.None)
+						form.Close();
+				});
 			};
 			Application.Idle += idle;
 		}
