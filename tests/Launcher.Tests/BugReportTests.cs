@@ -220,11 +220,7 @@ namespace Launcher.Tests
 			{
 				Directory.SetCurrentDirectory(folder);
 				cLog.Error("first failure");
-				for (int i = 0; i < 100 && !File.Exists(commandLine); ++i)
-					Thread.Sleep(100);
-				Thread.Sleep(200);
-				Assert.Matches("^-url http://127.0.0.1:1/report -type error -reporter tester -summary \\[ZALTALIA Launcher\\] first failure: .+ -file launcher.log$", File.ReadAllText(commandLine));
-				File.Delete(commandLine);
+				Assert.Matches("^-url http://127.0.0.1:1/report -type error -reporter tester -summary \\[ZALTALIA Launcher\\] first failure: .+ -file launcher.log$", RestartTests.Started(commandLine));
 
 				cLog.Error("second failure");
 				Thread.Sleep(2000);

@@ -61,7 +61,10 @@ namespace Launcher.Tests
 			}
 		}
 
-		private static string Started(string commandLine)
+		/// <summary>
+		/// The command line the stand-in game recorded once it started; the record is removed.
+		/// </summary>
+		internal static string Started(string commandLine)
 		{
 			for (int i = 0; i < 100 && !File.Exists(commandLine); ++i)
 				Thread.Sleep(100);
