@@ -9,8 +9,8 @@ dotnet build 002_Hosting -v q -nologo
 dotnet build 001_BugReport -v q -nologo
 dotnet build stubs/PatchServer -v q -nologo
 dotnet build stubs/Game -v q -nologo
-dotnet build tests/SampleInstaller -v q -nologo
-dotnet build tests/SampleSetup -v q -nologo
+dotnet build stubs/SampleInstaller -v q -nologo
+dotnet build stubs/SampleSetup -v q -nologo
 SERVER="mono $PWD/stubs/PatchServer/bin/Debug/net48/PatchServer.exe"
 rm -rf build && mkdir -p build/sample/Launcher build/server
 cp -r 002_Hosting/bin/Debug/net48/. build/sample/Launcher
@@ -23,9 +23,9 @@ echo "sample readme" > Binaries/readme.txt
 printf '[Game]\nName=Sample\n' > STFUGame/Config/DefaultGame.ini
 printf '[Engine]\nQuality=High\n' > Engine/Config/BaseEngine.ini
 echo "server copy" > Binaries/dxdiag.txt
-# The third-party installer of the tests (SAMPLE_SETUP_EXIT=1: it asks for a reboot)
+# The sample third-party installer (SAMPLE_SETUP_EXIT=1: its setup asks for a reboot)
 mkdir -p TPI
-cp ../../tests/SampleInstaller/bin/Debug/net48/{SampleInstaller.dll,TPI.XML} ../../tests/SampleSetup/bin/Debug/net48/SampleSetup.exe TPI/
+cp ../../stubs/SampleInstaller/bin/Debug/net48/{SampleInstaller.dll,TPI.XML} ../../stubs/SampleSetup/bin/Debug/net48/SampleSetup.exe TPI/
 cd ../..
 $SERVER build build/sample build/server Launcher 1.0.0.1 Launcher
 $SERVER build build/sample build/server Client 1.0.0.1 Binaries STFUGame Engine TPI
@@ -46,11 +46,17 @@ mkdir -p build/game && cp -r build/sample/. build/game
 rm build/game/Engine/Config/BaseEngine.ini
 echo "old readme" > build/game/Binaries/readme.txt
 echo "local copy, never patched" > build/game/Binaries/dxdiag.txt
+# SAMPLE_SETUP_EXIT: the sample runtime counts as not installed yet, so its setup runs: the game's
+# entry in Mono's registry, which records it (and the language), is dropped.
+if [ -n "${SAMPLE_SETUP_EXIT:-}" ]; then
+  grep -l ">$PWD/build/game<" /etc/mono/registry/LocalMachine/software/*/*/*/values.xml 2>/dev/null | xargs -r dirname | xargs -r rm -rf || true
+fi
 $SERVER serve build/server "$PORT" > build/server.log 2>&1 &
 SERVER_PID=$!
 trap 'kill $SERVER_PID' EXIT
 cd build/game/Launcher
-# The display is kept until the launchers of a self-update restart have exited too.
-RUN='mono STFULauncher.exe "$@"; while pgrep -f "STFULauncher(_Temp)?.exe" > /dev/null; do sleep 1; done'
+# The display is kept until the launchers of a self-update restart have exited too: mono processes
+# running STFULauncher(_Temp).exe, not the shells whose command lines hold that name.
+RUN='mono STFULauncher.exe "$@"; while pgrep -f "^[^ ]*mono[^ ]* [^ ]*STFULauncher(_Temp)?\.exe" > /dev/null; do sleep 1; done'
 export LD_LIBRARY_PATH=$PWD
 if [ -n "${DISPLAY:-}" ]; then sh -c "$RUN" launcher "$@"; else xvfb-run -a sh -c "$RUN" launcher "$@"; fi

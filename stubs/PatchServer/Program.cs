@@ -1,4 +1,4 @@
-// Stand-in for the patch server and the report server (shared/patch-protocol.md).
+// Stand-in for the patch server and the report server.
 //   build <source folder> <server folder> <Name> <Version> [top folders...]
 //       publishes the files under the source folder as that patch: one zip a file, the signed
 //       manifest zip and its entry in Patches.xml.

@@ -1,6 +1,7 @@
 // Stand-in for the WebView2 control (Microsoft.Web.WebView2.WinForms / .Core). The real control
 // needs Edge's runtime, which no machine here has. This one has the members cMain uses:
-// Navigate fetches the page over HTTP and shows its text, or the error.
+// Navigate fetches the page over HTTP and shows its text, or the error, unless a later
+// navigation has started.
 using System;
 using System.ComponentModel;
 using System.Drawing;
@@ -61,18 +62,22 @@ namespace Microsoft.Web.WebView2.Core
             Source = parsed.AbsoluteUri;
             Task.Run(() =>
             {
+                string text;
                 try
                 {
                     using (WebClient client = new WebClient())
                     {
                         string html = client.DownloadString(parsed);
-                        m_Show(WebUtility.HtmlDecode(Regex.Replace(html, "<[^>]*>", " ")).Trim());
+                        text = WebUtility.HtmlDecode(Regex.Replace(html, "<[^>]*>", " ")).Trim();
                     }
                 }
                 catch (Exception e)
                 {
-                    m_Show("Unable to show " + parsed.AbsoluteUri + ": " + e.Message);
+                    text = "Unable to show " + parsed.AbsoluteUri + ": " + e.Message;
                 }
+                // A later navigation drops this one, as the real control does.
+                if (Source == parsed.AbsoluteUri)
+                    m_Show(text);
             });
         }
     }

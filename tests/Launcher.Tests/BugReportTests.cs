@@ -171,6 +171,7 @@ namespace Launcher.Tests
 		[Fact]
 		public void TheLanguageChosenInTheLauncherIsUsed()
 		{
+			GameInstallationRegistry.Init();
 			try
 			{
 				GameInstallationRegistry.SetRegistryLanguage("English", "Russian");

@@ -48,6 +48,9 @@ namespace Launcher.Tests
 			BaseUrl = "http://127.0.0.1:" + port;
 			Thread.Sleep(200);
 
+			// The game's installation entry, as the launcher's start and its language make it.
+			GameInstallationRegistry.Init();
+			GameInstallationRegistry.SetRegistryLanguage("English", "English");
 			cPatcherSettings.PatchURL = BaseUrl + "/Patches.xml";
 			cPatcherSettings.CurrentRegion = RegionSelection.PlayerChoices[0];
 			cGlobals.eApplicationState = etApplicationState.RUNNING;

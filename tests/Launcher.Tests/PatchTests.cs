@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Security.Cryptography;
 using ICSharpCode.SharpZipLib.Zip;
 using System.Threading;
@@ -36,6 +37,22 @@ namespace Launcher.Tests
 				cStats.CreatePatcherStats();
 				Assert.Equal("", rig.Update());
 				Assert.Equal("0", cStats.GetStats("Client").m_dicOverall[cStats.etOverall.FILE_REQUIRED_PATCH]);
+			}
+		}
+
+		[Fact]
+		public void TheMainWindowRecordsEachPassesSuccessBeforeStartingTheNext()
+		{
+			using (cMain main = new cMain())
+			using (PatchRig rig = new PatchRig())
+			{
+				File.Delete(rig.GameFile("Binaries/readme.txt"));
+				main.SetNoThread();
+				main.Patcher.Init(main.StatusMessageHandler, rig.Game);
+				typeof(cMain).GetMethod("GUIMessageHandler", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(main, new object[] { etStatusCode.STATUS_PATCHER_UPDATE_START, "" });
+				Assert.Equal("1", cStats.GetStats("Client").m_dicOverall[cStats.etOverall.FILE_PATCHED]);
+				Assert.Equal("TRUE", cStats.GetStats("Launcher").m_dicOverall[cStats.etOverall.PATCH_SUCCESS]);
+				Assert.Equal("TRUE", cStats.GetStats("Client").m_dicOverall[cStats.etOverall.PATCH_SUCCESS]);
 			}
 		}
 

@@ -480,14 +480,14 @@ namespace Hosting
 									}
 									else
 									{
-										this.GUIMessageHandler(etStatusCode.STATUS_CLIENT_UPDATE_START, "");
 										this.StatsUpdatePatchSuccess("TRUE");
+										this.GUIMessageHandler(etStatusCode.STATUS_CLIENT_UPDATE_START, "");
 									}
 								}
 								else
 								{
-									this.GUIMessageHandler(etStatusCode.STATUS_CLIENT_UPDATE_START, "repair");
 									this.StatsUpdatePatchSuccess("TRUE");
+									this.GUIMessageHandler(etStatusCode.STATUS_CLIENT_UPDATE_START, "repair");
 								}
 							}
 							else
@@ -541,8 +541,8 @@ namespace Hosting
 												else
 												{
 													this.DrawCompleteProgressBar();
-													this.GUIMessageHandler(etStatusCode.STATUS_BACKGROUND_UPDATE_START, "");
 													this.StatsUpdatePatchSuccess("TRUE");
+													this.GUIMessageHandler(etStatusCode.STATUS_BACKGROUND_UPDATE_START, "");
 												}
 											}
 											else

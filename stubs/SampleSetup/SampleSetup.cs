@@ -1,5 +1,5 @@
-// The setup program of the sample installer: it writes its options to setup.log beside it and
-// exits with the code in SAMPLE_SETUP_EXIT (0 when unset).
+// Stand-in for a third-party installer's setup program, run by the sample installer: it writes its
+// options to setup.log beside it and exits with the code in SAMPLE_SETUP_EXIT (0 when unset).
 using System;
 using System.IO;
 

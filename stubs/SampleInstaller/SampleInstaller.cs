@@ -1,7 +1,8 @@
-// A third-party installer as the client patch ships them in its TPI folder, for the tests and the
-// sample patch: it counts as installed once its setup succeeded (recorded in the game's registry
-// key), refuses with the reason in SAMPLE_INSTALLER_REFUSE when that is set, and reads the setup's
-// exit code: 0 done, 1 done but a restart is needed, any other failed.
+// Stand-in for the game's third-party installers, which the client patch brings in its TPI folder
+// and the launcher only loads; the sample patch and the tests ship this one. It counts as installed
+// once its setup succeeded (recorded in the game's registry key), refuses with the reason in
+// SAMPLE_INSTALLER_REFUSE when that is set, and reads the setup's exit code: 0 done, 1 done but a
+// restart is needed, any other failed.
 using System;
 using TPI;
 
