@@ -1,7 +1,6 @@
 // Stand-in for the WebView2 control (Microsoft.Web.WebView2.WinForms / .Core). The real control
 // needs Edge's runtime, which no machine here has. This one has the members cMain uses:
-// Navigate fetches the page over HTTP and shows its text, or the error, unless a later
-// navigation has started.
+// Navigate fetches the page over HTTP and shows its text, or the error.
 using System;
 using System.ComponentModel;
 using System.Drawing;

@@ -41,7 +41,7 @@ namespace Launcher.Tests
 		}
 
 		[Fact]
-		public void TheMainWindowRecordsEachPassesSuccessBeforeStartingTheNext()
+		public void TheMainWindowRecordsAPassAsSuccessfulBeforeStartingTheNext()
 		{
 			using (cMain main = new cMain())
 			using (PatchRig rig = new PatchRig())
