@@ -207,9 +207,9 @@ namespace BugReport
 			Question = cLocalizationTable.frmReport_label2;
 			for (int i = 0; i < args.Length; i++)
 			{
-				// Each switch takes the next argument as its value, or null at the end. The value
+				// Each switch takes the next argument as its value, or "" at the end. The value
 				// is not skipped, so it is also tested as a switch in the next pass.
-				string sNextArg = (i + 1 < args.Length ? args[i + 1] : null);
+				string sNextArg = (i + 1 < args.Length ? args[i + 1] : "");
 				switch (args[i].ToLower())
 				{
 					case "-url": URL = sNextArg; break;

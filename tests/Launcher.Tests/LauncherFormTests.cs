@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using Hosting;
 using Xunit;
@@ -29,7 +31,44 @@ namespace Launcher.Tests
 				// The only region is taken without asking.
 				Assert.Equal("NA", cPatcherSettings.CurrentRegion.ShortName);
 				Assert.False(RegionSelection.ErrorUserSelectionRequired);
+
+				// The window's button places are saved with a language's new localization file.
+				string folder = Path.Combine(cGlobals.APPLICATION_DIRECTORY, "SavedLocalization");
+				cUISettings.Save("SavedLocalization", "English");
+				Assert.Contains("StartButtonX", File.ReadAllText(Path.Combine(folder, "English", cLocalization.GetLocalizationFileName("English"))));
+				Directory.Delete(folder, true);
 			}
+		}
+
+		[Fact]
+		public void RegionSelectionTurnedOffStaysOffOnceTheEnvironmentIsSavedAndRead()
+		{
+			string file = Path.GetTempFileName();
+			try
+			{
+				cPatcherSettings.m_bRegionSelectionEnabled = false;
+				Assert.True(cPatcherSettings.SaveEnvironment(file));
+				cPatcherSettings.m_bRegionSelectionEnabled = true;
+				Dictionary<string, cGlobals.sFunctor> dictionary = new Dictionary<string, cGlobals.sFunctor>();
+				dictionary["EnvironmentSettings"] = new cGlobals.sFunctor(new cGlobals.InterfaceXmlDelegate(cPatcherSettings.LoadEnvironment));
+				cGlobals.LoadXml(file, ref dictionary);
+				Assert.False(cPatcherSettings.m_bRegionSelectionEnabled);
+			}
+			finally
+			{
+				cPatcherSettings.m_bRegionSelectionEnabled = true;
+				File.Delete(file);
+			}
+		}
+
+		[Fact]
+		public void ALanguageCodeReadsAsTheLongestCodeItHolds()
+		{
+			cLanguageIdentifier.etPrimeLangISO iso;
+			Assert.True(cLanguageIdentifier.Convert("fil", out iso));
+			Assert.Equal(cLanguageIdentifier.etPrimeLangISO._fil, iso);
+			Assert.True(cLanguageIdentifier.Convert("en-US", out iso));
+			Assert.Equal(cLanguageIdentifier.etPrimeLangISO._en, iso);
 		}
 
 		[Fact]

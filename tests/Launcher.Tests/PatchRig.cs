@@ -31,6 +31,7 @@ namespace Launcher.Tests
 			Write("STFUGame/Config/DefaultGame.ini", "[Game]");
 			Write("Engine/Config/BaseEngine.ini", "[Engine]");
 			Write("Binaries/dxdiag.txt", "server copy");
+			Write("STFUGame/Config/Account/Account.ini", "server copy");
 			PatchServer.Program.Build(Source, Server, "Launcher", "1.0.0.1", new[] { "Launcher" });
 			PatchServer.Program.Build(Source, Server, "Client", "1.0.0.1", new[] { "Binaries", "STFUGame", "Engine" });
 			Directory.CreateDirectory(Path.Combine(Server, "Environment", "NA"));

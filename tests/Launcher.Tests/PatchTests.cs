@@ -22,11 +22,13 @@ namespace Launcher.Tests
 				File.WriteAllText(rig.GameFile("Binaries/readme.txt"), "old readme");
 				File.Delete(rig.GameFile("Engine/Config/BaseEngine.ini"));
 				File.WriteAllText(rig.GameFile("Binaries/dxdiag.txt"), "local copy");
+				File.WriteAllText(rig.GameFile("STFUGame/Config/Account/Account.ini"), "local copy");
 
 				Assert.Equal("", rig.Update());
 				Assert.Equal("sample readme", File.ReadAllText(rig.GameFile("Binaries/readme.txt")));
 				Assert.Equal("[Engine]", File.ReadAllText(rig.GameFile("Engine/Config/BaseEngine.ini")));
 				Assert.Equal("local copy", File.ReadAllText(rig.GameFile("Binaries/dxdiag.txt")));
+				Assert.Equal("local copy", File.ReadAllText(rig.GameFile("STFUGame/Config/Account/Account.ini")));
 				Assert.Equal("[Environment]", File.ReadAllText(rig.GameFile("STFUGame/Config/EnvironmentGame.ini")));
 				Assert.True(File.Exists(rig.GameFile("STFUGame/Content/Armas/ArmasLink.dat")));
 				Assert.True(File.Exists(rig.GameFile("ClientFiles.xml")));
@@ -98,6 +100,9 @@ namespace Launcher.Tests
 				File.Delete(rig.GameFile("Binaries/readme.txt"));
 				string zip = Path.Combine(rig.Server, "Client1.0.0.1", "Binaries", "readme.txt.zip");
 				File.AppendAllText(zip, "tail");
+				// A file that another reader holds open still hashes.
+				using (new FileStream(zip, FileMode.Open, FileAccess.Read, FileShare.Read))
+					Assert.Equal(BitConverter.ToString(MD5.Create().ComputeHash(File.ReadAllBytes(zip))).Replace("-", ""), cGlobals.GetMD5HashFromFile(zip), true);
 				Assert.Equal("error", rig.Update());
 				Assert.True(rig.Said(cLocalizationTable.CheckFailed));
 				Assert.False(File.Exists(rig.GameFile("Binaries/readme.txt")));

@@ -83,6 +83,9 @@ namespace Launcher.Tests
 					Publish(rig);
 					Assert.Equal("reboot_later", Update(rig, DialogResult.No));
 					Assert.True(rig.Said(cLocalizationTable.ARebootIsRequiredInOrderToContinue));
+					string name, version;
+					cReboot.GetInfo(out name, out version);
+					Assert.Equal("Sample Runtime 1.0", name + " " + version);
 					using (cMain main = new cMain())
 					{
 						typeof(cMain).GetMethod("GUIMessageHandler", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(main, new object[] { etStatusCode.STATUS_CLIENT_UPDATE_COMPLETED, "reboot_later" });
@@ -97,6 +100,12 @@ namespace Launcher.Tests
 					Assert.False(File.Exists(rig.GameFile("TPI/setup.log")));
 					// The restart request cannot run here; it is logged.
 					Assert.Contains("WARNING: System.ComponentModel.Win32Exception", PatchTests.LogText().Substring(start));
+
+					// Yes in a box that is no reboot prompt only answers it.
+					start = PatchTests.LogText().Length;
+					BugReportTests.WhenShown<Form>(box => box.Controls.OfType<Button>().First(b => b.Text.Replace("&", "") == "Yes").PerformClick(), "ZALTALIA Launcher");
+					BugReportTests.OnOwnThread(() => cMessageBoxEx.Show("Continue?", cMessageBoxEx.etID_BUTTON_TYPE.YesNoCancel, MessageBoxIcon.Question));
+					Assert.DoesNotContain("Win32Exception", PatchTests.LogText().Substring(start));
 				}
 				finally
 				{

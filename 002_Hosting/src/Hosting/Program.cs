@@ -185,8 +185,8 @@ namespace Hosting
             {
                 foreach (string item in args)
                 {
-                    // Only the dashed "-PID:" form is recognised here, while
-                    // ProcessingRestartStart passes "PID:" without a dash.
+                    // Only the dashed "-PID:" form is recognised here; the restart code
+                    // passes "PID:", and cGlobals.StartProcess adds the dash.
                     if (item.StartsWith("-PID:"))
                     {
                         sArg = item.Replace("-PID:", "");

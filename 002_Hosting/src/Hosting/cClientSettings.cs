@@ -44,7 +44,7 @@ namespace Hosting
 
         /// <summary>
         /// The override replaces the detected parameters rather than adding to them. m_sParams is
-        /// set only while an anti-cheat build is being detected, so read an exe or bitness property
+        /// set or cleared only while the builds are being detected, so read an exe or bitness property
         /// before this one. 64-bit builds get a language extension, such as "-language=INT", while
         /// 32-bit builds get the numeric language id.
         /// </summary>
@@ -153,6 +153,7 @@ namespace Hosting
         {
             sBaseExecutablePath = System.IO.Path.Combine("Binaries", "Win64", "STFU.exe");
             bIs64Bit = true;
+            m_sParams = "";
 
             sExecutablePath = System.IO.Path.Combine("Binaries", "Win64", "STFU_BE.exe");
             if (System.IO.File.Exists(System.IO.Path.Combine(cGlobals.GetParentDir(), sExecutablePath)))
@@ -161,8 +162,6 @@ namespace Hosting
             sExecutablePath = System.IO.Path.Combine("Binaries", "Win64", "STFU_EAC.exe");
             if (System.IO.File.Exists(System.IO.Path.Combine(cGlobals.GetParentDir(), sExecutablePath)))
             {
-                // m_sParams is never cleared, so the anti-cheat flag stays set after the _EAC
-                // build is gone until the process restarts.
                 m_sParams = "-EASYANTICHEAT";
                 return true;
             }

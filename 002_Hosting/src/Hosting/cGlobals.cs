@@ -130,14 +130,14 @@ namespace Hosting
         public static Regex[] aIgnoreList =
         {
             // relative path from game/launcher
-            new Regex(@"^APBGame\\AssetCache\\.*$"),
-            new Regex(@"^APBGame\\Config\\Account\\.*$"),
-            new Regex(@"^APBGame\\Config\\EnvironmentGame\.ini$"),
-            new Regex(@"^APBGame\\Content\\ShaderCache\\LocalShaderCache-PC-D3D-SM2\.upk$"),
-            new Regex(@"^APBGame\\Content\\ShaderCache\\LocalShaderCache-PC-D3D-SM3\.upk$"),
-            new Regex(@"^APBGame\\Content\\ShaderCache\\LocalShaderCache-PC-D3D-SM2\.upkf$"),
-            new Regex(@"^APBGame\\Content\\ShaderCache\\LocalShaderCache-PC-D3D-SM3\.upkf$"),
-            new Regex(@"^APBGame\\ScreenShots\\.*$"),
+            new Regex(@"^STFUGame\\AssetCache\\.*$"),
+            new Regex(@"^STFUGame\\Config\\Account\\.*$"),
+            new Regex(@"^STFUGame\\Config\\EnvironmentGame\.ini$"),
+            new Regex(@"^STFUGame\\Content\\ShaderCache\\LocalShaderCache-PC-D3D-SM2\.upk$"),
+            new Regex(@"^STFUGame\\Content\\ShaderCache\\LocalShaderCache-PC-D3D-SM3\.upk$"),
+            new Regex(@"^STFUGame\\Content\\ShaderCache\\LocalShaderCache-PC-D3D-SM2\.upkf$"),
+            new Regex(@"^STFUGame\\Content\\ShaderCache\\LocalShaderCache-PC-D3D-SM3\.upkf$"),
+            new Regex(@"^STFUGame\\ScreenShots\\.*$"),
             new Regex(@"^Saved\\Logs\\.*$"),
             new Regex(@"^Media\\Video\\.*$"),
             new Regex(@"^Media\\Screenshot\\.*$"),
@@ -154,9 +154,9 @@ namespace Hosting
             new Regex(@"^Binaries\\dxdiag.txt$"),
             new Regex(@"^Binaries\\Last_Session.bin$"),
             new Regex(@"^Binaries\\MusicStudioMem.log$"),
-            new Regex(@"^APBGame\\Content\\Armas\\ArmasLatest.dat$"),
-            new Regex(@"^APBGame\\Content\\Armas\\ArmasLink.dat$"),
-            new Regex(@"^APBGame\\Config\\Clean\\.*$"),
+            new Regex(@"^STFUGame\\Content\\Armas\\ArmasLatest.dat$"),
+            new Regex(@"^STFUGame\\Content\\Armas\\ArmasLink.dat$"),
+            new Regex(@"^STFUGame\\Config\\Clean\\.*$"),
         };
 
         /// <summary>
@@ -165,19 +165,19 @@ namespace Hosting
         /// </summary>
         public static string[] aForceScanningList =
         {
-            @"APBGame\\Config\\APBCompat.ini",
-            @"APBGame\\Config\\APBCompat_APBLoginLevel.ini",
-            @"APBGame\\Config\\APBCompat_FinancialDistrict.ini",
-            @"APBGame\\Config\\APBCompat_RWorldSocialDistrict.ini",
-            @"APBGame\\Config\\APBCompat_Studio.ini",
-            @"APBGame\\Config\\APBCompat_WaterfrontDistrict.ini",
-            @"APBGame\\Config\\DefaultEngine.ini",
+            @"STFUGame\\Config\\APBCompat.ini",
+            @"STFUGame\\Config\\APBCompat_APBLoginLevel.ini",
+            @"STFUGame\\Config\\APBCompat_FinancialDistrict.ini",
+            @"STFUGame\\Config\\APBCompat_RWorldSocialDistrict.ini",
+            @"STFUGame\\Config\\APBCompat_Studio.ini",
+            @"STFUGame\\Config\\APBCompat_WaterfrontDistrict.ini",
+            @"STFUGame\\Config\\DefaultEngine.ini",
             @"Engine\\Config\\BaseEngine.ini"
         };
 
         public static Regex[] aIgnoreEmptyDirectoriesList =
         {
-            new Regex(@"^*APBGame*$"),
+            new Regex(@"^*STFUGame*$"),
             new Regex(@"^*Binaries*$"),
             new Regex(@"^*Debug*$"),
             new Regex(@"^*Engine*$"),
@@ -189,13 +189,13 @@ namespace Hosting
         public static string[] aPackageDirectories =
         {
             @"Engine\Content",
-            @"APBGame\Baked",
-            @"APBGame\Content",
-            @"APBGame\CookedPC",
-            @"APBGame\CutdownPackages",
-            @"APBGame\Script",
-            @"APBGame\ScriptFinalRelease",
-            @"APBGame\__Trashcan"
+            @"STFUGame\Baked",
+            @"STFUGame\Content",
+            @"STFUGame\CookedPC",
+            @"STFUGame\CutdownPackages",
+            @"STFUGame\Script",
+            @"STFUGame\ScriptFinalRelease",
+            @"STFUGame\__Trashcan"
         };
 
         public static string[] aPackageExtensions =
@@ -946,9 +946,9 @@ namespace Hosting
             StringBuilder sb = new StringBuilder();
             try
             {
-                // The stream is opened with the default sharing, which is read-only. If hashing
-                // throws, the stream is not closed and the result is an empty string.
-                FileStream file = new FileStream(sFileName, FileMode.Open);
+                // The stream is opened for reading with the default sharing, which is read-only.
+                // If hashing throws, the stream is not closed and the result is an empty string.
+                FileStream file = new FileStream(sFileName, FileMode.Open, FileAccess.Read);
                 byte[] retVal = GetMD5ByteHash(file);
                 file.Close();
 
@@ -1181,7 +1181,7 @@ namespace Hosting
 
 
                 // IP address pattern.
-                string ipRegex = @"\d*\.\d*\.\d*\.\d*";
+                string ipRegex = @"\d+\.\d+\.\d+\.\d+";
 
                 // Create a webclient and a UTF8 encoding object.
                 WebClient webClient = new WebClient();

@@ -472,21 +472,27 @@ namespace Hosting
         {
             try
             {
-                // Substring match in declaration order, so short codes listed first win. For
-                // example, "smn" contains "mn" and yields _mn before _smn is tested. The long
-                // locale names never match real codes. A null input is caught, and the result
-                // falls back to _en.
+                // Substring match where the longest code contained wins, so "fil" yields _fil and
+                // not _fi; among codes of one length the lowest value wins. The long locale names
+                // never match real codes. A null input is caught, and the result falls back to
+                // _en.
+                string sFound = "";
+                _PrimelangISO = (etPrimeLangISO._en);
                 foreach (etPrimeLangISO _PrimelangIn in Enum.GetValues(typeof(etPrimeLangISO)))
                 {
                     // Convert enum into string.
                     string sIn = _PrimelangIn.ToString().Replace("_", "");
 
                     // Verify if is valid.
-                    if (sPrimelangISO.Contains(sIn) == true)
+                    if (sPrimelangISO.Contains(sIn) == true && sFound.Length < sIn.Length)
                     {
                         _PrimelangISO = _PrimelangIn;
-                        return true;
+                        sFound = sIn;
                     }
+                }
+                if (0 < sFound.Length)
+                {
+                    return true;
                 }
             }
             catch (Exception ex)

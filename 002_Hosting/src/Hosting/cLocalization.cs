@@ -268,7 +268,8 @@ namespace Hosting
 
 					foreach(string key in keys)
 					{
-						if(m_strLocalizationOld.ContainsKey(key))
+						// An empty text is not looked for, as Replace refuses it.
+						if(m_strLocalizationOld.ContainsKey(key) && 0 < (bEnglishToX ? m_strLocalizationOld[key] : m_strLocalization[key]).Length)
 						{
 							if(bEnglishToX)
 								str = str.Replace(m_strLocalizationOld[key], m_strLocalization[key]);

@@ -164,10 +164,10 @@ namespace Hosting
 			sFailedToStart = "Failed to start";
 			sFileNotFound = "File not found";
 			sToRunGameYouMustBeLoggedInWithAdministratorRightsWeApologizeForAnyInconvenience =
-				"To run the game you must be logged in with Administrator rights. We apologize for any inconvenience.";
+				"To run the game you must be logged in with Administrator rights. We apologize for any inconvenience";
 			sARebootIsRequiredInOrderToContinue = "A reboot is required in order to continue";
 			sPleaseRerunTheLauncherAfterRebooting = "Please rerun the Launcher after rebooting";
-			sOperatingSystemUnsupported = "Unsupported Operating System: APB Reloaded requires a 64-bit OS to run (Windows Vista or later).";
+			sOperatingSystemUnsupported = "Unsupported Operating System: APB Reloaded requires a 64-bit OS to run (Windows Vista or later)";
 
 			sIsAvailable = "is available";
 			sIsRequired = "is required";
@@ -519,8 +519,6 @@ namespace Hosting
 		/// </summary>
 		public static string ToRunGameYouMustBeLoggedInWithAdministratorRightsWeApologizeForAnyInconvenience
 		{
-			// This one adds the full stop here as well as in the stored text, so the English
-			// default ends with two full stops.
 			get { return cLocalization.Get("sToRunGameYouMustBeLoggedInWithAdministratorRightsWeApologizeForAnyInconvenience") + "."; }
 		}
 
@@ -536,8 +534,6 @@ namespace Hosting
 
 		public static string OperatingSystemUnsupported
 		{
-			// This one also ends with two full stops for the English default, since the stored
-			// text already ends with one.
 			get { return cLocalization.Get("sOperatingSystemUnsupported") + "."; }
 		}
 

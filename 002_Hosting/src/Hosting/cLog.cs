@@ -159,7 +159,7 @@ namespace Hosting
 				// 追記フラグ時はファイルを移動しない
 				if( !bAppend && File.Exists( m_sFilename ) ){
 					// ファイルを移動する(旧ファイルは削除しない)
-					if( !cGlobals.MoveFile( m_sFilename, @"launcher.log.1", true ) ){
+					if( !cGlobals.MoveFile( m_sFilename, m_sFilename + @".1", true ) ){
 						// Returning here skips Append, so no new writer is opened.
 						return false;
 					}

@@ -194,16 +194,23 @@ namespace Hosting
 		}
 		/// <summary>
 		/// The user data folder is created first because CreateAsync uses it as the WebView2 user
-		/// data folder.
+		/// data folder. A failure is logged, and only the notes page is lost.
 		/// </summary>
 		private async void InitializeAsync()
 		{
-			if (!Directory.Exists(cGlobals.LOCALAPPDATA_PATH))
+			try
 			{
-				Directory.CreateDirectory(cGlobals.LOCALAPPDATA_PATH);
+				if (!Directory.Exists(cGlobals.LOCALAPPDATA_PATH))
+				{
+					Directory.CreateDirectory(cGlobals.LOCALAPPDATA_PATH);
+				}
+				var environment = await CoreWebView2Environment.CreateAsync(null, cGlobals.LOCALAPPDATA_PATH, null);
+				await browser.EnsureCoreWebView2Async(environment);
 			}
-			var environment = await CoreWebView2Environment.CreateAsync(null, cGlobals.LOCALAPPDATA_PATH, null);
-			await browser.EnsureCoreWebView2Async(environment);
+			catch (Exception ex)
+			{
+				cLog.Warning(ex.ToString());
+			}
 		}
 		/// <summary>
 		/// On failure only the notes page is lost; the launcher keeps working.
@@ -957,7 +964,7 @@ namespace Hosting
 					}
 					while (10 >= ++j);
 				}
-				return true;
+				return false;
 			}
 			catch (Exception ex)
 			{
@@ -2433,7 +2440,7 @@ namespace Hosting
 					int x = base.Location.X + this.btnLanguage.Location.X - num2;
 					if (0 > num2)
 					{
-						x = base.Location.X + this.btnLanguage.Location.X + num2;
+						x = base.Location.X + this.btnLanguage.Location.X - num2;
 					}
 					this.m_LanguageForm.Location = new Point(x, base.Location.Y + this.btnLanguage.Location.Y - this.m_LanguageForm.Size.Height);
 					this.m_LanguageForm.ButtonsRearrangeContainer();
@@ -2506,7 +2513,7 @@ namespace Hosting
 					int x = base.Location.X + this.btnRegion.Location.X - num2;
 					if (0 > num2)
 					{
-						x = base.Location.X + this.btnRegion.Location.X + num2;
+						x = base.Location.X + this.btnRegion.Location.X - num2;
 					}
 					this.m_RegionForm.Location = new Point(x, base.Location.Y + this.btnRegion.Location.Y - this.m_RegionForm.Size.Height);
 					this.m_RegionForm.ButtonsRearrangeContainer();

@@ -197,8 +197,8 @@ namespace Hosting
 
 				cLog.Warning( cLocalization.ExchangeWords( strMsg, false ) );
 
-				// Any Yes result, from any button type, starts a restart after 10 seconds.
-				if( DialogResult.Yes == eResult ){
+				// Yes on the reboot prompt starts a restart after 10 seconds.
+				if( etID_BUTTON_TYPE.REBOOT_Now_Later == eButtonType && DialogResult.Yes == eResult ){
 					Process.Start( @"Shutdown", @"-r -t 10" );
 				}
 			}catch( Exception e ){ 

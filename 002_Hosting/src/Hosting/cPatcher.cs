@@ -81,7 +81,7 @@ namespace Hosting
         {
             cGlobals.SetThreadCultureInfo("en-US");
 
-            m_downLoad = new cDownloader(sName, sDelimitName, sLocalXmlFile, aDirectories, m_sRootDirname, UpdateStatus, false);
+            m_downLoad = new cDownloader(sName, sDelimitName, sLocalXmlFile, aDirectories, m_sRootDirname, UpdateStatus, bBackgroundMode);
             m_dlCurrentDownloader = m_downLoad;
         }
 

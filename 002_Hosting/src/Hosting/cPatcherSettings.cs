@@ -250,6 +250,7 @@ namespace Hosting
 					xmlwriter.WriteAttributeString("LogReportEnabled", m_bLogReportEnabled.ToString());
 					xmlwriter.WriteAttributeString("LogReportURL", m_sLogReportURL);					
 					xmlwriter.WriteAttributeString("LogReportReporter", m_sLogReportReporter);					
+					xmlwriter.WriteAttributeString("RegionSelectionEnabled", m_bRegionSelectionEnabled.ToString());
 					xmlwriter.WriteEndElement();
 
 					xmlwriter.WriteEndElement();

@@ -79,7 +79,9 @@ namespace Hosting
                 // Multiplying before dividing keeps the long math from truncating to zero, so
                 // Width 400, Value 30 and Maximum 120 give a 100-pixel strip.
                 g.DrawImageUnscaledAndClipped(m_bmpBar, new Rectangle(0, 0, (int)(this.Width*m_nValue / this.m_nMaximum), this.Height));
+                Image old = picProgress.Image;
                 picProgress.Image = bm;
+                old?.Dispose();
                 g.Dispose();
             }
 

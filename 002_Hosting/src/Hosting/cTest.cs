@@ -73,10 +73,10 @@ namespace Hosting
 			{
 				try
 				{
-					// GetMethod returns null for an unknown name instead of throwing. Exceptions
-					// here come from the lookup itself, for example when the name matches more
-					// than one overload.
-					test.GetType().GetMethod(sArg);
+					// GetMethod returns null for an unknown name, and nothing runs. Exceptions
+					// here come from the lookup, for example when the name matches more than one
+					// overload, or from the test that runs.
+					test.GetType().GetMethod(sArg)?.Invoke(test, null);
 				}
 				catch(Exception e)
 				{

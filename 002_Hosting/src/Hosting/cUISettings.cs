@@ -228,8 +228,9 @@ namespace Hosting
         #region Save_Xml
 
         /// <summary>
-        /// Writes only when the localization file is absent; an existing file is logged and left as
-        /// it is.
+        /// Writes only when the localization file is absent: the file is first written from the
+        /// current table, then the GUI element is added to it. An existing file is logged and left
+        /// as it is.
         /// </summary>
         public static void Save(String sMetaRootLanguageFolder, String sLanguage)
         {
@@ -252,8 +253,8 @@ namespace Hosting
 
                 if (!File.Exists(sLocalizationFileN))
                 {
-                    // This runs only when the file does not exist, yet the overload begins by
-                    // loading that same file, so it fails, logs a warning and returns false.
+                    // The overload begins by loading the file, so it is written first.
+                    cLocalization.FileSave(sMetaRootLanguageFolder, sLanguage);
                     Save(sLocalizationFileN);
                 }
                 else

@@ -8,6 +8,9 @@ namespace Hosting
     {
 
         private static bool m_IsActiveConsole = false;
+        // Kept in a static field so the delegate is not collected while the console still points
+        // to it.
+        private static HandlerRoutine m_Handler = new HandlerRoutine(ConsoleCtrlCheck);
 
         /// <summary>
         /// Values follow the Win32 console control codes; 3 and 4 are not used, so LOGOFF is set to
@@ -50,7 +53,7 @@ namespace Hosting
                 if (!m_IsActiveConsole)
                 {
                     AllocConsole();
-                    SetConsoleCtrlHandler(new HandlerRoutine(ConsoleCtrlCheck), true);
+                    SetConsoleCtrlHandler(m_Handler, true);
                     m_IsActiveConsole = true;
 
                     Console.CancelKeyPress += new ConsoleCancelEventHandler(Console_CancelKeyPress);
@@ -92,6 +95,8 @@ namespace Hosting
                         Console.WriteLine("Press Any Key.....");
                         Console.ReadKey();
                     }
+                    SetConsoleCtrlHandler(m_Handler, false);
+                    Console.CancelKeyPress -= new ConsoleCancelEventHandler(Console_CancelKeyPress);
                     FreeConsole();
                     // Resetting the flag lets StartConsole open a new console later.
                     m_IsActiveConsole = false;

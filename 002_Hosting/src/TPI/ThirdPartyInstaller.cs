@@ -52,9 +52,10 @@ namespace TPI
             // Every failure from here on, including a missing or unstartable setup file, is
             // reported through InstallationError instead of being thrown to the caller, and
             // InstallationFinished is then not raised.
+            Process process = null;
             try
             {
-                Process process = new Process();
+                process = new Process();
 
                 process.StartInfo.FileName = setupFile;
                 process.StartInfo.Arguments = m_commandLineOptions;
@@ -86,6 +87,10 @@ namespace TPI
                 // InstallationFinished handlers and by GetInstallationResult, so they too arrive
                 // as InstallationError.
                 OnError(exception);
+            }
+            finally
+            {
+                process?.Dispose();
             }
         }
         #endregion
@@ -199,8 +204,11 @@ namespace TPI
             try
             {
                 // The key is relative to HKEY_LOCAL_MACHINE. OpenSubKey returns null when it does
-                // not exist; the key is only tested and not kept.
-                result = (Registry.LocalMachine.OpenSubKey(key) != null);
+                // not exist; the key is only tested and closed.
+                using (RegistryKey subKey = Registry.LocalMachine.OpenSubKey(key))
+                {
+                    result = (subKey != null);
+                }
             }
             catch (System.Exception exception)
             {

@@ -174,6 +174,8 @@ namespace TPIManager
             // being fetched.
             reader.XmlResolver = null;
 
+            // The reader, and TPI.XML with it, is closed when the loop ends or throws.
+            using (reader)
             while (reader.Read())
             {
                 reader.MoveToContent();
