@@ -641,8 +641,7 @@ namespace Hosting
                             return true;
                         }
 
-                        var nTemp = nLoop + 1;
-                        nLoop = nTemp;
+                        ++nLoop;
                     } while (nLoop < processArray.Length);
                 }
             }

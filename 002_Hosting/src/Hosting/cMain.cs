@@ -135,7 +135,7 @@ namespace Hosting
 			this.m_bShowProgress = true;
 			this.facebookPopup = new FacebookPopup();
 			this.m_nIndexSpeed = -1;
-			this.m_arraySpeed = new double[100];
+			this.m_arraySpeed = new double[m_nlistSpeedMax];
 			try
 			{
 				cDownloader.CommunicateWithGalleNex(etCommuncationCode.LAUNCHERSTART);
@@ -266,10 +266,10 @@ namespace Hosting
 			this.m_Patcher.Init(new InterfaceDelegate(this.StatusMessageHandler), cGlobals.GetParentDir());
 			this.Text = "STFU Launcher";
 			// All four bars run from 0 to 100 and take percentages, not byte counts.
-			this.pbCurrent.Maximum = Convert.ToInt32(100);
-			this.pbSkinCurrent.Maximum = Convert.ToInt64(100);
-			this.pbOverall.Maximum = Convert.ToInt32(100);
-			this.pbSkinOverall.Maximum = Convert.ToInt64(100);
+			this.pbCurrent.Maximum = 100;
+			this.pbSkinCurrent.Maximum = 100;
+			this.pbOverall.Maximum = 100;
+			this.pbSkinOverall.Maximum = 100;
 			base.Show();
 			if (this.m_bIsErrorInitialize)
 			{
@@ -281,9 +281,9 @@ namespace Hosting
 			string launcherStatus = Program.LauncherStatus;
 			// The restart_start instance is running as the temp file, so it must not delete it.
 			// After restart_done, empty directories left by the update are also pruned.
-			if (!(launcherStatus == "restart_start"))
+			if (launcherStatus != "restart_start")
 			{
-				if (!(launcherStatus == "restart_done"))
+				if (launcherStatus != "restart_done")
 				{
 					this.RemoveLauncherTempFile();
 				}
@@ -448,7 +448,7 @@ namespace Hosting
 				{
 					case etStatusCode.STATUS_FATAL_ERROR:
 						{
-							_ = cMessageBoxEx.Show("STFU Launcher " + cLocalizationTable.CannotContinueDueToTheFollowingError + ":\n" + sMessage, cMessageBoxEx.etID_BUTTON_TYPE.OK, MessageBoxIcon.Hand);
+							cMessageBoxEx.Show("STFU Launcher " + cLocalizationTable.CannotContinueDueToTheFollowingError + ":\n" + sMessage, cMessageBoxEx.etID_BUTTON_TYPE.OK, MessageBoxIcon.Hand);
 							this.CloseApplication();
 							break;
 						}
@@ -467,14 +467,13 @@ namespace Hosting
 							// FALSE is recorded first and overwritten with TRUE only on the
 							// success paths, so an unexpected message leaves the stat at FALSE.
 							this.StatsUpdatePatchSuccess("FALSE");
-							string text = sMessage;
-							if (!(text == "restart_start"))
+							if (sMessage != "restart_start")
 							{
-								if (!(text == "repair"))
+								if (sMessage != "repair")
 								{
-									if (!(text == ""))
+									if (sMessage != "")
 									{
-										if (text == "error")
+										if (sMessage == "error")
 										{
 											cLog.Warning("Launcher update failed");
 											this.StopPatchError(this.lblStatus.Text);
@@ -501,7 +500,7 @@ namespace Hosting
 							{
 								this.StatsUpdatePatchSuccess("TRUE");
 								cPatcherSettings.m_bLogReportEnabled = false;
-								_ = this.RestartStart();
+								this.RestartStart();
 								this.CloseApplication();
 							}
 							break;
@@ -529,18 +528,17 @@ namespace Hosting
 					case etStatusCode.STATUS_CLIENT_UPDATE_COMPLETED:
 						{
 							this.StatsUpdatePatchSuccess("FALSE");
-							string text = sMessage;
-							if (!(text == "reboot_now"))
+							if (sMessage != "reboot_now")
 							{
-								if (!(text == "reboot_later"))
+								if (sMessage != "reboot_later")
 								{
-									if (!(text == "error"))
+									if (sMessage != "error")
 									{
-										if (!(text == "repair"))
+										if (sMessage != "repair")
 										{
-											if (!(text == "request_repair"))
+											if (sMessage != "request_repair")
 											{
-												if (!(text == ""))
+												if (sMessage != "")
 												{
 													cStats.Print();
 													cLog.Error("known message:" + sMessage);
@@ -604,26 +602,25 @@ namespace Hosting
 					case etStatusCode.STATUS_BACKGROUND_UPDATE_COMPLETED:
 						{
 							this.StatsUpdatePatchSuccess("FALSE");
-							string text = sMessage;
-							if (!(text == "exit"))
+							if (sMessage != "exit")
 							{
 								this.StopUpdating(true);
-								if (text == "available")
+								if (sMessage == "available")
 								{
 									// This flag changes btnStart_Click: the launcher stays open,
 									// minimised, while the game runs, and ClientExited resumes the
 									// download.
 									this.m_Patcher.IsBGDownloadAvailable = true;
-									this.UpdateStatus(string.Concat(new string[] { cLocalizationTable.Done, " <", cLocalizationTable.BackgroundPatchAvailable, ">", cMain.IsPatchServerOffline }));
+									this.UpdateStatus(cLocalizationTable.Done + " <" + cLocalizationTable.BackgroundPatchAvailable + ">" + cMain.IsPatchServerOffline);
 								}
-								else if (text == "downloaded")
+								else if (sMessage == "downloaded")
 								{
 									this.DrawCompleteProgressBar();
-									this.UpdateStatus(string.Concat(new string[] { cLocalizationTable.Done, " <", cLocalizationTable.BackgroundPatchDownloadComplete, ">", cMain.IsPatchServerOffline }));
+									this.UpdateStatus(cLocalizationTable.Done + " <" + cLocalizationTable.BackgroundPatchDownloadComplete + ">" + cMain.IsPatchServerOffline);
 									this.StatsUpdatePatchSuccess("TRUE");
 									cStats.Print();
 								}
-								else if (text == "")
+								else if (sMessage == "")
 								{
 									this.UpdateStatus(cLocalizationTable.Done + cMain.IsPatchServerOffline);
 									this.StatsUpdatePatchSuccess("TRUE");
@@ -713,20 +710,19 @@ namespace Hosting
 							// counter. If the value falls, a new item has started, and the whole
 							// new value is added. For example, 300→450 adds 150, and 450→100 adds
 							// 100.
-							long value = this.m_CurrentProgress.Value;
+							long nOldValue = this.m_CurrentProgress.Value;
 							this.m_CurrentProgress.UpdatePercent(int.Parse(sMessage));
-							long value2 = this.m_CurrentProgress.Value;
-							long num;
-							if (value2 >= value)
+							long nNewValue = this.m_CurrentProgress.Value;
+							long nAdded;
+							if (nNewValue >= nOldValue)
 							{
-								num = value2 - value;
+								nAdded = nNewValue - nOldValue;
 							}
 							else
 							{
-								num = value2;
+								nAdded = nNewValue;
 							}
-							long n = num;
-							this.GUIMessageHandler(etStatusCode.PROGRESS_OVERALL_UPDATE_ACCUMULATED, n.ToString());
+							this.GUIMessageHandler(etStatusCode.PROGRESS_OVERALL_UPDATE_ACCUMULATED, nAdded.ToString());
 							break;
 						}
 					case etStatusCode.PROGRESS_CURRENT_UPDATE_PERCENT_BUT_NOT_UPDATE_OVERALL:
@@ -800,10 +796,10 @@ namespace Hosting
 			{
 				if (bIsSynchronous)
 				{
-					_ = base.Invoke(this.m_GUIMessageHandler, new object[] { eStatusCode, sMessage });
+					base.Invoke(this.m_GUIMessageHandler, eStatusCode, sMessage);
 					return;
 				}
-				_ = base.BeginInvoke(this.m_GUIMessageHandler, new object[] { eStatusCode, sMessage });
+				base.BeginInvoke(this.m_GUIMessageHandler, eStatusCode, sMessage);
 				return;
 			}
 			else
@@ -871,18 +867,14 @@ namespace Hosting
 				{
 					if (!t.IsAlive)
 					{
-						string text = "Terminating thread ";
-						int num = t.GetHashCode();
-						cLog.Write(text + num.ToString());
+						cLog.Write("Terminating thread " + t.GetHashCode().ToString());
 						t.Abort();
 						return;
 					}
 					// Each running worker gets up to one second to finish before it is aborted.
-					if (!t.Join(1000))
+					if (!t.Join(cGlobals.THREAD_JOIN_TIME))
 					{
-						string text = "Terminating thread ";
-						int num = t.GetHashCode();
-						cLog.Write(text + num.ToString());
+						cLog.Write("Terminating thread " + t.GetHashCode().ToString());
 						t.Abort();
 					}
 				});
@@ -934,22 +926,20 @@ namespace Hosting
 		{
 			try
 			{
-				FileInfo[] appreciateNewLauncherFileInfo = this.GetAppreciateNewLauncherFileInfo(sSourceFileName);
-				if (appreciateNewLauncherFileInfo == null)
+				FileInfo[] aNewLauncherFileInfo = this.GetAppreciateNewLauncherFileInfo(sSourceFileName);
+				if (aNewLauncherFileInfo == null)
 				{
 					return false;
 				}
-				if (appreciateNewLauncherFileInfo.Length == 0)
+				if (aNewLauncherFileInfo.Length == 0)
 				{
 					cLog.Warning("Skip: Can't find " + sSourceFileName);
 					return false;
 				}
-				FileInfo[] array = appreciateNewLauncherFileInfo;
-				for (int i = 0; i < array.Length; i++)
+				foreach (FileInfo fileInfo in aNewLauncherFileInfo)
 				{
-					FileInfo fileInfo = array[i];
 					cGlobals.ClearAttribute(sDestFileName);
-					int j = 0;
+					int nTry = 0;
 					do
 					{
 						try
@@ -959,10 +949,10 @@ namespace Hosting
 						}
 						catch (IOException)
 						{
-							_ = cGlobals.FindAndKillProcess(sDestFileName, true);
+							cGlobals.FindAndKillProcess(sDestFileName, true);
 						}
 					}
-					while (10 >= ++j);
+					while (10 >= ++nTry);
 				}
 				return false;
 			}
@@ -982,8 +972,8 @@ namespace Hosting
 			try
 			{
 				cLog.Write("Restarting");
-				_ = this.CreateTempFile(cGlobals.APPLICATION_FILE_NAME, cGlobals.LAUNCHER_TEMP_FILE_NAME);
-				_ = this.CreateTempFile(cGlobals.BUG_REPORT_FILE_NAME, cGlobals.BUG_REPORT_TEMP_FILE_NAME);
+				this.CreateTempFile(cGlobals.APPLICATION_FILE_NAME, cGlobals.LAUNCHER_TEMP_FILE_NAME);
+				this.CreateTempFile(cGlobals.BUG_REPORT_FILE_NAME, cGlobals.BUG_REPORT_TEMP_FILE_NAME);
 				List<string> list = new List<string> { "restart_start" };
 				list.Add("PID:" + Process.GetCurrentProcess().Id.ToString());
 				if (!string.IsNullOrEmpty(Program.ArcUsername))
@@ -1001,17 +991,16 @@ namespace Hosting
 		}
 		public FileInfo[] GetLauncherFileInfo(string sDir, string sLauncherFileName)
 		{
-			FileInfo[] array = null;
+			FileInfo[] aFileInfo = null;
 			try
 			{
-				array = new DirectoryInfo(sDir).GetFiles(sLauncherFileName);
-				_ = array.Length;
+				aFileInfo = new DirectoryInfo(sDir).GetFiles(sLauncherFileName);
 			}
 			catch (Exception ex)
 			{
 				cLog.Warning(ex.ToString());
 			}
-			return array;
+			return aFileInfo;
 		}
 		/// <summary>
 		/// Looks in the download folder's Launcher subfolder first and falls back to the current
@@ -1019,20 +1008,20 @@ namespace Hosting
 		/// </summary>
 		public FileInfo[] GetAppreciateNewLauncherFileInfo(string sFileName)
 		{
-			FileInfo[] array = null;
+			FileInfo[] aFileInfo = null;
 			try
 			{
-				array = this.GetLauncherFileInfo(Path.Combine(this.m_Patcher.m_dlPatcher.GetDownloadDirname(), "Launcher"), sFileName);
-				if (array != null && array.Length == 0)
+				aFileInfo = this.GetLauncherFileInfo(Path.Combine(this.m_Patcher.m_dlPatcher.GetDownloadDirname(), "Launcher"), sFileName);
+				if (aFileInfo != null && aFileInfo.Length == 0)
 				{
-					array = this.GetLauncherFileInfo(Directory.GetCurrentDirectory(), sFileName);
+					aFileInfo = this.GetLauncherFileInfo(Directory.GetCurrentDirectory(), sFileName);
 				}
 			}
 			catch (Exception ex)
 			{
 				cLog.Warning(ex.ToString());
 			}
-			return array;
+			return aFileInfo;
 		}
 		private void StartUpdating()
 		{
@@ -1065,7 +1054,7 @@ namespace Hosting
 		}
 		private int GetAveSpeedCircularQueueIndex(int nIndex)
 		{
-			return nIndex % 100;
+			return nIndex % m_nlistSpeedMax;
 		}
 		private void ClearSpeedRates()
 		{
@@ -1111,33 +1100,33 @@ namespace Hosting
 		/// </summary>
 		private void RemovePeakSpeed(double fCountTotalIndex)
 		{
-			int num = 0;
+			int nRemoveCount = 0;
 			if (0.0 < fCountTotalIndex)
 			{
-				num = (int)(fCountTotalIndex / 4.0);
-				if (16 < num)
+				nRemoveCount = (int)(fCountTotalIndex / 4.0);
+				if (16 < nRemoveCount)
 				{
-					num = 16;
+					nRemoveCount = 16;
 				}
 			}
 			// Sorting also resets the write index to -1, so the next sample overwrites slot 0,
 			// which holds the smallest value after the sort.
 			this.ArrangeSpeedRateHistory();
-			int num2 = 0;
+			int nFirstPositiveIndex = 0;
 			for (int i = 0; i < this.m_arraySpeed.Length; i++)
 			{
 				if (0.0 < this.m_arraySpeed[i])
 				{
-					num2 = i;
+					nFirstPositiveIndex = i;
 					break;
 				}
 			}
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < nRemoveCount; i++)
 			{
-				int aveSpeedCircularQueueIndex = this.GetAveSpeedCircularQueueIndex(Math.Abs(num2 + i));
-				int aveSpeedCircularQueueIndex2 = this.GetAveSpeedCircularQueueIndex(Math.Abs(this.m_arraySpeed.Length - 1 - i));
-				this.m_arraySpeed[aveSpeedCircularQueueIndex] = 0.0;
-				this.m_arraySpeed[aveSpeedCircularQueueIndex2] = 0.0;
+				int nLowIndex = this.GetAveSpeedCircularQueueIndex(Math.Abs(nFirstPositiveIndex + i));
+				int nHighIndex = this.GetAveSpeedCircularQueueIndex(Math.Abs(this.m_arraySpeed.Length - 1 - i));
+				this.m_arraySpeed[nLowIndex] = 0.0;
+				this.m_arraySpeed[nHighIndex] = 0.0;
 			}
 		}
 		/// <summary>
@@ -1147,43 +1136,43 @@ namespace Hosting
 		/// </summary>
 		private double CalculateAveSpeed()
 		{
-			double num = 0.0;
-			double num2 = 0.0;
+			double fSum = 0.0;
+			double fPositiveCount = 0.0;
 			for (int i = 0; i < this.m_arraySpeed.Length; i++)
 			{
 				if (0.0 < this.m_arraySpeed[i])
 				{
-					num2 += 1.0;
+					fPositiveCount += 1.0;
 				}
 			}
-			int num3 = 70;
+			int nStabilizedCount = 70;
 			if (!this.bIsStabilizedGetheredSpeedRate)
 			{
-				if (num3 > num2)
+				if (nStabilizedCount > fPositiveCount)
 				{
 					return 0.0;
 				}
-				this.RemovePeakSpeed(num2);
+				this.RemovePeakSpeed(fPositiveCount);
 				this.bIsStabilizedGetheredSpeedRate = true;
 			}
-			double num4 = 0.0;
+			double fCount = 0.0;
 			for (int i = 0; i < this.m_arraySpeed.Length; i++)
 			{
-				double num5;
-				if (0.0 < (num5 = this.m_arraySpeed[i]) && !double.IsNaN(num5) && !double.IsInfinity(num5))
+				double fSpeed;
+				if (0.0 < (fSpeed = this.m_arraySpeed[i]) && !double.IsNaN(fSpeed) && !double.IsInfinity(fSpeed))
 				{
-					num += num5;
-					if (0.0 < num5)
+					fSum += fSpeed;
+					if (0.0 < fSpeed)
 					{
-						num4 += 1.0;
+						fCount += 1.0;
 					}
 				}
 			}
-			if (0.0 >= num4)
+			if (0.0 >= fCount)
 			{
 				return 0.0;
 			}
-			return num / num4;
+			return fSum / fCount;
 		}
 		private long GetProgressValue()
 		{
@@ -1231,81 +1220,72 @@ namespace Hosting
 			{
 				this.m_tElapsed = default(TimeSpan);
 			}
-			long num = 0L;
-			num = this.GetProgressMax() - this.GetProgressValue();
+			long nRemaining = this.GetProgressMax() - this.GetProgressValue();
 			TimeSpan timeSpan = new TimeSpan(0, 0, 0, 0);
 			if (!cGlobals.bIsNotDisplaySpeedRate)
 			{
 				// Each sample is the average since ETA_START (total value / total elapsed
 				// seconds), not the rate since the last tick. An elapsed time of zero gives NaN or
 				// infinity, which SetAveSpeed discards.
-				this.SetAveSpeed((double)this.GetProgressValue() / this.m_tElapsed.TotalSeconds);
+				this.SetAveSpeed(this.GetProgressValue() / this.m_tElapsed.TotalSeconds);
 			}
 			double aveSpeed = this.CalculateAveSpeed();
 			if (0.0 < aveSpeed)
 			{
 				// Remaining seconds = remaining units / average speed. For example, 500 MB left at
 				// 2 MB/s gives 250 s, which "#" renders as 4 minutes.
-				timeSpan = new TimeSpan(0, 0, (int)((double)num / aveSpeed));
+				timeSpan = new TimeSpan(0, 0, (int)(nRemaining / aveSpeed));
 			}
-			string text = this.m_tElapsed.ToString();
+			string sElapsed = this.m_tElapsed.ToString();
 			// Drops the fractional seconds, so "00:05:12.3456789" becomes "00:05:12" for spans
 			// under a day.
-			if (text.IndexOf('.') >= 0)
+			if (sElapsed.IndexOf('.') >= 0)
 			{
-				text = text.Substring(0, text.IndexOf('.'));
+				sElapsed = sElapsed.Substring(0, sElapsed.IndexOf('.'));
 			}
-			double num2 = timeSpan.TotalMinutes;
-			string text2 = num2.ToString("#") + " " + cLocalizationTable.Minutes;
+			string sRemaining = timeSpan.TotalMinutes.ToString("#") + " " + cLocalizationTable.Minutes;
 			// Each later test overrides the earlier text. The order is: more than a day, under 120
 			// s (singular unit, floored), under 60 s ("< 1"), zero or negative (Unknown), and
 			// finally nothing remaining ("0").
 			if (timeSpan.Days > 0)
 			{
-				string text3 = "> ";
-				int days = timeSpan.Days;
-				text2 = text3 + days.ToString() + " " + cLocalizationTable.Days;
+				sRemaining = "> " + timeSpan.Days.ToString() + " " + cLocalizationTable.Days;
 			}
 			if (timeSpan.TotalSeconds < 120.0)
 			{
-				num2 = Math.Floor(timeSpan.TotalMinutes);
-				text2 = num2.ToString("#") + " " + cLocalizationTable.Minute;
+				sRemaining = Math.Floor(timeSpan.TotalMinutes).ToString("#") + " " + cLocalizationTable.Minute;
 			}
 			if (timeSpan.TotalSeconds < 60.0)
 			{
-				text2 = "< 1 " + cLocalizationTable.Minute;
+				sRemaining = "< 1 " + cLocalizationTable.Minute;
 			}
 			if (timeSpan.TotalSeconds <= 0.0)
 			{
-				text2 = cLocalizationTable.Unknown;
+				sRemaining = cLocalizationTable.Unknown;
 			}
-			if (num == 0L)
+			if (nRemaining == 0L)
 			{
-				text2 = "0";
+				sRemaining = "0";
 			}
-			string text4 = "";
+			string sProgress = "";
 			// The value/max/percent/speed part is shown only when a positive maximum is known.
 			if (0L < this.GetProgressMax() && !this.IsProgressNoValue100Percent())
 			{
-				text4 = string.Format(":{0}/{1} {2}   {3}", new object[]
-				{
+				sProgress = string.Format(":{0}/{1} {2}   {3}",
 					this.GetProgressValueStringFormat(this.GetProgressValue()),
 					this.GetProgressValueStringFormat(this.GetProgressMax()),
 					this.GetPercentageFormat(),
-					this.ShowAveSpeedRate()
-				});
+					this.ShowAveSpeedRate());
 			}
-			// The text4 part starts with its own ':' so it reads as an extension of the Complete
-			// label.
-			this.lblETA.Text = string.Format("{0}:{1}   {2}:{3}   {4}{5}", new object[]
-			{
+			// The progress part starts with its own ':' so it reads as an extension of the
+			// Complete label.
+			this.lblETA.Text = string.Format("{0}:{1}   {2}:{3}   {4}{5}",
 				cLocalizationTable.Time,
-				text,
+				sElapsed,
 				cLocalizationTable.Remaining,
-				text2,
+				sRemaining,
 				cLocalizationTable.Complete,
-				text4
-			});
+				sProgress);
 		}
 		/// <summary>
 		/// Shows the running average since ETA_START. It is blank when elapsed is zero, when
@@ -1316,8 +1296,8 @@ namespace Hosting
 		{
 			try
 			{
-				double num = (double)this.GetProgressValue() / this.m_tElapsed.TotalSeconds;
-				if (double.IsInfinity(num) || double.IsNaN(num))
+				double fSpeed = this.GetProgressValue() / this.m_tElapsed.TotalSeconds;
+				if (double.IsInfinity(fSpeed) || double.IsNaN(fSpeed))
 				{
 					return "";
 				}
@@ -1325,9 +1305,9 @@ namespace Hosting
 				{
 					return "";
 				}
-				if (!cGlobals.bIsNotDisplaySpeedRate && 0.0 < num)
+				if (!cGlobals.bIsNotDisplaySpeedRate && 0.0 < fSpeed)
 				{
-					return cLocalizationTable.Speed + ":" + cGlobals.FormatSpeedValue(num);
+					return cLocalizationTable.Speed + ":" + cGlobals.FormatSpeedValue(fSpeed);
 				}
 			}
 			catch (Exception ex)
@@ -1341,10 +1321,10 @@ namespace Hosting
 			this.m_CurrentProgress.Reset();
 			this.m_OverallProgress.Reset();
 			this.m_JobsProgress.Reset();
-			this.pbSkinCurrent.Value = Convert.ToInt64(0);
-			this.pbCurrent.Value = Convert.ToInt32(0);
-			this.pbSkinOverall.Value = Convert.ToInt64(0);
-			this.pbOverall.Value = Convert.ToInt32(0);
+			this.pbSkinCurrent.Value = 0;
+			this.pbCurrent.Value = 0;
+			this.pbSkinOverall.Value = 0;
+			this.pbOverall.Value = 0;
 		}
 		/// <summary>
 		/// Only one of the skinned and plain bars is visible; the flag set in LoadSkin picks which
@@ -1358,10 +1338,10 @@ namespace Hosting
 			}
 			if (this.m_bSkinPBCurrent)
 			{
-				this.pbSkinCurrent.Value = Convert.ToInt64(this.m_CurrentProgress.Percent());
+				this.pbSkinCurrent.Value = this.m_CurrentProgress.Percent();
 				return;
 			}
-			this.pbCurrent.Value = Convert.ToInt32(this.m_CurrentProgress.Percent());
+			this.pbCurrent.Value = this.m_CurrentProgress.Percent();
 		}
 		private void UpdateOverallProgress()
 		{
@@ -1372,10 +1352,10 @@ namespace Hosting
 			int percentageValue = this.GetPercentageValue();
 			if (this.m_bSkinPBOverall)
 			{
-				this.pbSkinOverall.Value = Convert.ToInt64(percentageValue);
+				this.pbSkinOverall.Value = percentageValue;
 				return;
 			}
-			this.pbOverall.Value = Convert.ToInt32(percentageValue);
+			this.pbOverall.Value = percentageValue;
 		}
 		private int GetPercentageValue()
 		{
@@ -1394,9 +1374,7 @@ namespace Hosting
 			{
 				return "";
 			}
-			string text = "(";
-			int percentageValue = this.GetPercentageValue();
-			return text + percentageValue.ToString() + "%)";
+			return "(" + this.GetPercentageValue().ToString() + "%)";
 		}
 		private void InitSettings()
 		{
@@ -1405,10 +1383,7 @@ namespace Hosting
 				this.m_PatcherSettings = new cPatcherSettings();
 				cMain.LoadConfig();
 				cLocalizationTable.Initialize();
-				string sFolderName = "Localization";
-				string sLanguageBase = "English";
-				cPatcherSettings.tLanguagePair language = cPatcherSettings.Language;
-				cLocalization.FileLoad(sFolderName, sLanguageBase, language.ToString());
+				cLocalization.FileLoad("Localization", "English", cPatcherSettings.Language.ToString());
 			}
 			catch (Exception ex)
 			{
@@ -1477,29 +1452,21 @@ namespace Hosting
 		{
 			try
 			{
-				cLog.Write(string.Concat(new string[]
+				cLog.Write("Load skin " + cGlobals.APPLICATION_DIRECTORY + Path.DirectorySeparatorChar + "Localization" + Path.DirectorySeparatorChar + cPatcherSettings.Language.ToString());
+				foreach (cUISettings.etButtons eButton in Enum.GetValues(typeof(cUISettings.etButtons)))
 				{
-					"Load skin ",
-					cGlobals.APPLICATION_DIRECTORY,
-					Path.DirectorySeparatorChar.ToString(),
-					"Localization",
-					Path.DirectorySeparatorChar.ToString(),
-					cPatcherSettings.Language.ToString()
-				}));
-				foreach (cUISettings.etButtons etButtons in Enum.GetValues(typeof(cUISettings.etButtons)))
-				{
-					if (etButtons < cUISettings.etButtons.MAX)
+					if (eButton < cUISettings.etButtons.MAX)
 					{
-						cUISettings.cStaticResource.GetButton(etButtons).LoadBitmaps();
+						cUISettings.cStaticResource.GetButton(eButton).LoadBitmaps();
 					}
 				}
 				this.m_bmpErrorStartButton = cMain.LoadBitmap(cUISettings.m_sStartButtonError);
 				this.m_bmpDisableRepairButton = cMain.LoadBitmap(cUISettings.m_sDisableRepairButton);
 				this.m_bmpDisableRegionButton = cMain.LoadBitmap(cUISettings.m_sDisableRegionButton);
-				Bitmap bitmap = cMain.LoadBitmap(cUISettings.m_sWindow);
-				if (bitmap != null)
+				Bitmap bmpWindow = cMain.LoadBitmap(cUISettings.m_sWindow);
+				if (bmpWindow != null)
 				{
-					this.SkinControl(this, bitmap);
+					this.SkinControl(this, bmpWindow);
 				}
 				// A window at or above the top-left screen edge is centred on the primary screen.
 				// For example, a 1920-wide screen and a 539-wide form give Left = 690.
@@ -1577,11 +1544,11 @@ namespace Hosting
 					this.picUpdating.Height = this.picUpdating.Image.Height;
 					this.picUpdating.Location = this.btnStart.Location;
 				}
-				Bitmap bitmap2 = cMain.LoadBitmap(cUISettings.m_sCurrentProgressEmpty);
-				Bitmap bitmap3 = cMain.LoadBitmap(cUISettings.m_sCurrentProgressFull);
-				if (bitmap2 != null && bitmap3 != null)
+				Bitmap bmpCurrentEmpty = cMain.LoadBitmap(cUISettings.m_sCurrentProgressEmpty);
+				Bitmap bmpCurrentFull = cMain.LoadBitmap(cUISettings.m_sCurrentProgressFull);
+				if (bmpCurrentEmpty != null && bmpCurrentFull != null)
 				{
-					this.pbSkinCurrent.Set(bitmap2, bitmap3);
+					this.pbSkinCurrent.Set(bmpCurrentEmpty, bmpCurrentFull);
 					this.m_bSkinPBCurrent = true;
 					this.pbSkinCurrent.Visible = true;
 					this.pbCurrent.Visible = false;
@@ -1591,11 +1558,11 @@ namespace Hosting
 					this.pbSkinCurrent.Visible = false;
 					this.pbCurrent.Visible = true;
 				}
-				Bitmap bitmap4 = cMain.LoadBitmap(cUISettings.m_sOverallProgressEmpty);
-				Bitmap bitmap5 = cMain.LoadBitmap(cUISettings.m_sOverallProgressFull);
-				if (bitmap4 != null && bitmap5 != null)
+				Bitmap bmpOverallEmpty = cMain.LoadBitmap(cUISettings.m_sOverallProgressEmpty);
+				Bitmap bmpOverallFull = cMain.LoadBitmap(cUISettings.m_sOverallProgressFull);
+				if (bmpOverallEmpty != null && bmpOverallFull != null)
 				{
-					this.pbSkinOverall.Set(bitmap4, bitmap5);
+					this.pbSkinOverall.Set(bmpOverallEmpty, bmpOverallFull);
 					this.m_bSkinPBOverall = true;
 					this.pbSkinOverall.Visible = true;
 					this.pbOverall.Visible = false;
@@ -1631,14 +1598,7 @@ namespace Hosting
 		}
 		public static string GetRelativeLanguagePath()
 		{
-			return string.Concat(new string[]
-			{
-				cGlobals.APPLICATION_DIRECTORY,
-				Path.DirectorySeparatorChar.ToString(),
-				"Localization",
-				Path.DirectorySeparatorChar.ToString(),
-				cPatcherSettings.Language.ToString()
-			});
+			return cGlobals.APPLICATION_DIRECTORY + Path.DirectorySeparatorChar + "Localization" + Path.DirectorySeparatorChar + cPatcherSettings.Language.ToString();
 		}
 		/// <summary>
 		/// Tries the current language folder, then English. Returns null if neither has the file,
@@ -1647,27 +1607,17 @@ namespace Hosting
 		public static Bitmap LoadBitmap(string sFilename)
 		{
 			sFilename = sFilename.Replace('\\', Path.DirectorySeparatorChar);
-			string relativeLanguagePath = cMain.GetRelativeLanguagePath();
-			string text = relativeLanguagePath + Path.DirectorySeparatorChar.ToString() + sFilename;
-			if (File.Exists(text))
+			string sPath = cMain.GetRelativeLanguagePath() + Path.DirectorySeparatorChar + sFilename;
+			if (File.Exists(sPath))
 			{
-				return cMain.LoadBitmapFromFile(text);
+				return cMain.LoadBitmapFromFile(sPath);
 			}
-			string text2 = string.Concat(new string[]
+			string sEnglishPath = cGlobals.APPLICATION_DIRECTORY + Path.DirectorySeparatorChar + "Localization" + Path.DirectorySeparatorChar + "English" + Path.DirectorySeparatorChar + sFilename;
+			if (File.Exists(sEnglishPath))
 			{
-				cGlobals.APPLICATION_DIRECTORY,
-				Path.DirectorySeparatorChar.ToString(),
-				"Localization",
-				Path.DirectorySeparatorChar.ToString(),
-				"English",
-				Path.DirectorySeparatorChar.ToString(),
-				sFilename
-			});
-			if (File.Exists(text2))
-			{
-				return cMain.LoadBitmapFromFile(text2);
+				return cMain.LoadBitmapFromFile(sEnglishPath);
 			}
-			cLog.Warning(text + " not found");
+			cLog.Warning(sPath + " not found");
 			return null;
 		}
 		private Image LoadImageFromFile(string sRelativePath)
@@ -1687,35 +1637,17 @@ namespace Hosting
 		private Image LoadImage(string sFilename)
 		{
 			sFilename = sFilename.Replace('\\', Path.DirectorySeparatorChar);
-			string text = string.Concat(new string[]
+			string sPath = cGlobals.APPLICATION_DIRECTORY + Path.DirectorySeparatorChar + "Localization" + Path.DirectorySeparatorChar + cPatcherSettings.Language.ToString() + Path.DirectorySeparatorChar + sFilename;
+			if (File.Exists(sPath))
 			{
-				cGlobals.APPLICATION_DIRECTORY,
-				Path.DirectorySeparatorChar.ToString(),
-				"Localization",
-				Path.DirectorySeparatorChar.ToString(),
-				cPatcherSettings.Language.ToString(),
-				Path.DirectorySeparatorChar.ToString(),
-				sFilename
-			});
-			if (File.Exists(text))
-			{
-				return this.LoadImageFromFile(text);
+				return this.LoadImageFromFile(sPath);
 			}
-			string text2 = string.Concat(new string[]
+			string sEnglishPath = cGlobals.APPLICATION_DIRECTORY + Path.DirectorySeparatorChar + "Localization" + Path.DirectorySeparatorChar + "English" + Path.DirectorySeparatorChar + sFilename;
+			if (File.Exists(sEnglishPath))
 			{
-				cGlobals.APPLICATION_DIRECTORY,
-				Path.DirectorySeparatorChar.ToString(),
-				"Localization",
-				Path.DirectorySeparatorChar.ToString(),
-				"English",
-				Path.DirectorySeparatorChar.ToString(),
-				sFilename
-			});
-			if (File.Exists(text2))
-			{
-				return this.LoadImageFromFile(text2);
+				return this.LoadImageFromFile(sEnglishPath);
 			}
-			cLog.Warning(text + " not found");
+			cLog.Warning(sPath + " not found");
 			return null;
 		}
 		/// <summary>
@@ -1753,10 +1685,8 @@ namespace Hosting
 		{
 			if (this.m_bDrag)
 			{
-				Point point = new Point(e.X, e.Y);
-				Point point2 = base.PointToScreen(point);
-				Point location = new Point(point2.X - this.m_StartPoint.X, point2.Y - this.m_StartPoint.Y);
-				base.Location = location;
+				Point ptScreen = base.PointToScreen(new Point(e.X, e.Y));
+				base.Location = new Point(ptScreen.X - this.m_StartPoint.X, ptScreen.Y - this.m_StartPoint.Y);
 			}
 		}
 		private void frmMain_MouseDown(object sender, MouseEventArgs e)
@@ -1881,15 +1811,15 @@ namespace Hosting
 			cDownloader.CommunicateWithGalleNex(etCommuncationCode.GAMESTART);
 			cClientSettings.LoadGameClientExecutePath();
 			Process process = new Process();
-			string text = string.Empty;
+			string sAccountName = string.Empty;
 			if (!string.IsNullOrEmpty(Program.ArcUsername))
 			{
-				text = "-ArcAccountName=" + Program.ArcUsername;
+				sAccountName = "-ArcAccountName=" + Program.ArcUsername;
 			}
-			process.StartInfo.FileName = this.m_Patcher.m_sRootDirname + Path.DirectorySeparatorChar.ToString() + cClientSettings.sExecutablePath;
+			process.StartInfo.FileName = this.m_Patcher.m_sRootDirname + Path.DirectorySeparatorChar + cClientSettings.sExecutablePath;
 			// The account name is appended after the configured parameters; when it is absent,
 			// only a trailing space is added.
-			process.StartInfo.Arguments = cClientSettings.sParameters + " " + text;
+			process.StartInfo.Arguments = cClientSettings.sParameters + " " + sAccountName;
 			process.StartInfo.UseShellExecute = false;
 			process.StartInfo.CreateNoWindow = true;
 			process.EnableRaisingEvents = true;
@@ -1914,10 +1844,10 @@ namespace Hosting
 				this.StopPatchError(process.StartInfo.FileName + ":" + ex.Message);
 				return;
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				this.UpdateStatus(process.StartInfo.FileName + ":" + ex2.Message);
-				this.StopPatchError(process.StartInfo.FileName + ":" + ex2.Message);
+				this.UpdateStatus(process.StartInfo.FileName + ":" + ex.Message);
+				this.StopPatchError(process.StartInfo.FileName + ":" + ex.Message);
 				return;
 			}
 			// Once the game has been started, repair stays blocked for the rest of this run.
@@ -2201,18 +2131,13 @@ namespace Hosting
 		}
 		private void RuntimeLanguageRandomChange()
 		{
-			cPatcherSettings.tLanguagePair language = cPatcherSettings.Language;
-			string strA = language.ToString();
-			string strB;
+			string sOldLanguage = cPatcherSettings.Language.ToString();
 			do
 			{
 				cPatcherSettings.Language.Set(cLocalization.GetLanguageRandom("English"));
-				strB = strA;
-				language = cPatcherSettings.Language;
 			}
-			while (strB == language.ToString());
-			language = cPatcherSettings.Language;
-			this.RuntimeLanguageChange(language.ToString());
+			while (sOldLanguage == cPatcherSettings.Language.ToString());
+			this.RuntimeLanguageChange(cPatcherSettings.Language.ToString());
 		}
 		/// <summary>
 		/// Does nothing if the language is unchanged. Otherwise the localization, UI settings,
@@ -2223,22 +2148,14 @@ namespace Hosting
 		{
 			try
 			{
-				cPatcherSettings.tLanguagePair language = cPatcherSettings.Language;
-				string text = language.ToString();
-				if (!(sLanguage == text))
+				string sCurrentLanguage = cPatcherSettings.Language.ToString();
+				if (sLanguage != sCurrentLanguage)
 				{
-					cLog.Write("Selected Language:" + text + " To " + sLanguage);
+					cLog.Write("Selected Language:" + sCurrentLanguage + " To " + sLanguage);
 					cPatcherSettings.Language.Set(sLanguage);
-					cMain cMain = this;
-					language = cPatcherSettings.Language;
-					cMain.UpdateTestLabel(language.ToString());
-					string sFolderName = "Localization";
-					string sLanguageBase = "English";
-					language = cPatcherSettings.Language;
-					cLocalization.FileLoad(sFolderName, sLanguageBase, language.ToString());
-					string sFolderName2 = "Localization";
-					language = cPatcherSettings.Language;
-					cUISettings.Load(sFolderName2, language.ToString());
+					this.UpdateTestLabel(cPatcherSettings.Language.ToString());
+					cLocalization.FileLoad("Localization", "English", cPatcherSettings.Language.ToString());
+					cUISettings.Load("Localization", cPatcherSettings.Language.ToString());
 					this.LoadSkin();
 					this.TranslateWords();
 					if (browser?.CoreWebView2 != null)
@@ -2252,9 +2169,7 @@ namespace Hosting
 							cLog.Warning(ex.ToString());
 						}
 					}
-					string sLanguageBase2 = "English";
-					language = cPatcherSettings.Language;
-					GameInstallationRegistry.SetRegistryLanguage(sLanguageBase2, language.ToString());
+					GameInstallationRegistry.SetRegistryLanguage("English", cPatcherSettings.Language.ToString());
 				}
 			}
 			catch (Exception ex)
@@ -2269,7 +2184,7 @@ namespace Hosting
 		/// </summary>
 		public void RuntimeRegionChange(Region region, bool registrySaveRequired, bool uiChangeRequired)
 		{
-			cLog.Write($"RuntimeRegionChange");
+			cLog.Write("RuntimeRegionChange");
 			cPatcherSettings.CurrentRegion = region;
 			if (uiChangeRequired)
 			{
@@ -2290,7 +2205,7 @@ namespace Hosting
 		{
 			if (!Application.SetSuspendState(PowerState.Hibernate, false, false))
 			{
-				_ = MessageBox.Show("Could not hibernate the system.");
+				MessageBox.Show("Could not hibernate the system.");
 			}
 		}
 		[Conditional("DEBUG")]
@@ -2298,7 +2213,7 @@ namespace Hosting
 		{
 			if (!Application.SetSuspendState(PowerState.Suspend, false, false))
 			{
-				_ = MessageBox.Show("Could not suspend the system.");
+				MessageBox.Show("Could not suspend the system.");
 			}
 		}
 		[Conditional("DEBUG")]
@@ -2306,7 +2221,7 @@ namespace Hosting
 		{
 			if (!cMain.LockWorkStation())
 			{
-				_ = MessageBox.Show("Could not Lock the system.:" + Marshal.GetLastWin32Error().ToString());
+				MessageBox.Show("Could not Lock the system.:" + Marshal.GetLastWin32Error().ToString());
 			}
 		}
 		[Conditional("DEBUG")]
@@ -2316,11 +2231,11 @@ namespace Hosting
 		}
 		private void ProcessPowerBroadcast(Message m)
 		{
-			cMain.PBT_WPARAM pBT_WPARAM = cMain.PBT_WPARAM.NONE;
+			cMain.PBT_WPARAM eWParam = cMain.PBT_WPARAM.NONE;
 			try
 			{
-				pBT_WPARAM = (cMain.PBT_WPARAM)m.WParam.ToInt32();
-				if (pBT_WPARAM == cMain.PBT_WPARAM.PBT_APMRESUMECRITICAL || pBT_WPARAM == cMain.PBT_WPARAM.PBT_APMRESUMEAUTOMATIC)
+				eWParam = (cMain.PBT_WPARAM)m.WParam.ToInt32();
+				if (eWParam == cMain.PBT_WPARAM.PBT_APMRESUMECRITICAL || eWParam == cMain.PBT_WPARAM.PBT_APMRESUMEAUTOMATIC)
 				{
 					cLog.Write("ProcessPowerBroadcast: RESUMEING");
 				}
@@ -2339,7 +2254,7 @@ namespace Hosting
 		{
 			try
 			{
-				_ = m.WParam.ToInt32();
+				m.WParam.ToInt32();
 			}
 			catch (Exception ex)
 			{
@@ -2359,14 +2274,7 @@ namespace Hosting
 			this.GUIMessageHandler(etStatusCode.PROGRESS_HIDE, "");
 			if (this.m_Patcher.IsBGDownloadAvailable)
 			{
-				this.UpdateStatus(string.Concat(new string[]
-				{
-					cLocalizationTable.Done,
-					"  <",
-					cLocalizationTable.BackgroundPatchAvailable,
-					">",
-					cMain.IsPatchServerOffline
-				}));
+				this.UpdateStatus(cLocalizationTable.Done + "  <" + cLocalizationTable.BackgroundPatchAvailable + ">" + cMain.IsPatchServerOffline);
 				return;
 			}
 			this.UpdateStatus(cLocalizationTable.Done + cMain.IsPatchServerOffline);
@@ -2391,14 +2299,14 @@ namespace Hosting
 				this.LanguageFormDestroy();
 				Action<string> doChange = this.OnLanguageChoice;
 				string registryLanguage = GameInstallationRegistry.GetRegistryLanguage("English");
-				string text = "";
+				string sLanguage;
 				if (cLocalization.IsExistLanguase(registryLanguage))
 				{
-					text = registryLanguage;
+					sLanguage = registryLanguage;
 				}
 				else
 				{
-					text = "English";
+					sLanguage = "English";
 				}
 				this.m_LanguageForm = new PopupForm(this, this.btnLanguage, true, doChange);
 				for (int i = 0; i < cLocalization.GetLanguageCount(); i++)
@@ -2406,8 +2314,8 @@ namespace Hosting
 					string language = cLocalization.GetLanguage(i);
 					this.m_LanguageForm.ButtonsAddOne(language, true, null);
 				}
-				this.m_LanguageForm.ButtonsCheckOne(text);
-				this.RuntimeLanguageChange(text);
+				this.m_LanguageForm.ButtonsCheckOne(sLanguage);
+				this.RuntimeLanguageChange(sLanguage);
 				this.LanguageFormSetLocation();
 			}
 			catch (Exception ex)
@@ -2435,12 +2343,12 @@ namespace Hosting
 				if (this.m_LanguageForm != null)
 				{
 					// Offset = popup half width − button half width.
-					int num = this.btnLanguage.Location.X + this.btnLanguage.Size.Width / 2;
-					int num2 = this.btnLanguage.Location.X + this.m_LanguageForm.Size.Width / 2 - num;
-					int x = base.Location.X + this.btnLanguage.Location.X - num2;
-					if (0 > num2)
+					int nButtonCenterX = this.btnLanguage.Location.X + this.btnLanguage.Size.Width / 2;
+					int nOffset = this.btnLanguage.Location.X + this.m_LanguageForm.Size.Width / 2 - nButtonCenterX;
+					int x = base.Location.X + this.btnLanguage.Location.X - nOffset;
+					if (0 > nOffset)
 					{
-						x = base.Location.X + this.btnLanguage.Location.X - num2;
+						x = base.Location.X + this.btnLanguage.Location.X - nOffset;
 					}
 					this.m_LanguageForm.Location = new Point(x, base.Location.Y + this.btnLanguage.Location.Y - this.m_LanguageForm.Size.Height);
 					this.m_LanguageForm.ButtonsRearrangeContainer();
@@ -2472,15 +2380,15 @@ namespace Hosting
 					foreach (Region region in RegionSelection.PlayerChoices)
 					{
 						Image image = (Image)PatchConsoleClient.Flags.ResourceManager.GetObject("flag_" + region.ShortName.ToLower());
-						this.m_RegionForm.ButtonsAddOne(region.ToString(), region.Name.ToString(), false, (image == null) ? new Bitmap(21, 15) : image);
+						this.m_RegionForm.ButtonsAddOne(region.ToString(), region.Name, false, (image == null) ? new Bitmap(21, 15) : image);
 					}
-					Region region2 = RegionSelection.RegistryLoad();
+					Region savedRegion = RegionSelection.RegistryLoad();
 					// Without a saved region the player must choose, unless there is exactly one
 					// choice; it is then applied without saving, which also clears the error.
-					RegionSelection.ErrorUserSelectionRequired = (region2 == null);
+					RegionSelection.ErrorUserSelectionRequired = (savedRegion == null);
 					if (!RegionSelection.ErrorUserSelectionRequired)
 					{
-						this.RuntimeRegionChange(region2, false, true);
+						this.RuntimeRegionChange(savedRegion, false, true);
 					}
 					else if (RegionSelection.PlayerChoices.Count == 1)
 					{
@@ -2508,12 +2416,12 @@ namespace Hosting
 			{
 				if (this.m_RegionForm != null)
 				{
-					int num = this.btnRegion.Location.X + this.btnRegion.Size.Width / 2;
-					int num2 = this.btnRegion.Location.X + this.m_RegionForm.Size.Width / 2 - num;
-					int x = base.Location.X + this.btnRegion.Location.X - num2;
-					if (0 > num2)
+					int nButtonCenterX = this.btnRegion.Location.X + this.btnRegion.Size.Width / 2;
+					int nOffset = this.btnRegion.Location.X + this.m_RegionForm.Size.Width / 2 - nButtonCenterX;
+					int x = base.Location.X + this.btnRegion.Location.X - nOffset;
+					if (0 > nOffset)
 					{
-						x = base.Location.X + this.btnRegion.Location.X - num2;
+						x = base.Location.X + this.btnRegion.Location.X - nOffset;
 					}
 					this.m_RegionForm.Location = new Point(x, base.Location.Y + this.btnRegion.Location.Y - this.m_RegionForm.Size.Height);
 					this.m_RegionForm.ButtonsRearrangeContainer();
@@ -2525,8 +2433,8 @@ namespace Hosting
 			}
 		}
 		/// <summary>
-		/// The raw message numbers match the WindowMessages enum below. Messages that are not
-		/// swallowed still reach base.WndProc, and exceptions are logged rather than thrown.
+		/// Messages that are not swallowed still reach base.WndProc, and exceptions are logged
+		/// rather than thrown.
 		/// </summary>
 		protected override void WndProc(ref Message m)
 		{
@@ -2534,17 +2442,17 @@ namespace Hosting
 			{
 				switch (m.Msg)
 				{
-					case 5:
+					case (int)WindowMessages.WM_SIZE:
 						{
-							// SIZE_MAXIMIZED (2) is undone immediately, so the fixed-size skinned
+							// SIZE_MAXIMIZED is undone immediately, so the fixed-size skinned
 							// window never stays maximised.
-							if (m.WParam.ToInt32() == 2)
+							if (m.WParam.ToInt32() == (int)eWM_SIZE.SIZE_MAXIMIZED)
 							{
 								base.WindowState = FormWindowState.Normal;
 							}
 							break;
 						}
-					case 36:
+					case (int)WindowMessages.WM_GETMINMAXINFO:
 						{
 							try
 							{
@@ -2560,22 +2468,22 @@ namespace Hosting
 							}
 							break;
 						}
-					case 274:
+					case (int)WindowMessages.WM_SYSCOMMAND:
 						{
 							// Swallowing SC_KEYMENU keeps Alt and F10 from opening the system
 							// menu.
-							if (m.WParam.ToInt32() == 61696)
+							if (m.WParam.ToInt32() == (int)eWM_SYSCOMMAND.SC_KEYMENU)
 							{
 								return;
 							}
 							break;
 						}
-					case 536:
+					case (int)WindowMessages.WM_POWERBROADCAST:
 						{
 							this.ProcessPowerBroadcast(m);
 							break;
 						}
-					case 537:
+					case (int)WindowMessages.WM_DEVICECHANGE:
 						{
 							this.DeviceChange(m);
 							break;
@@ -2583,9 +2491,9 @@ namespace Hosting
 				}
 				base.WndProc(ref m);
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				cLog.Warning(ex2.ToString());
+				cLog.Warning(ex.ToString());
 			}
 		}
 		private bool HasBitFlag(uint uFlags, uint uValue)
@@ -2612,9 +2520,9 @@ namespace Hosting
 			try
 			{
 				IntPtr systemMenu = cMain.GetSystemMenu(base.Handle, 0);
-				_ = cMain.RemoveMenu(systemMenu, 61456, 2);
-				_ = cMain.RemoveMenu(systemMenu, 61488, 2);
-				_ = cMain.RemoveMenu(systemMenu, 61440, 2);
+				cMain.RemoveMenu(systemMenu, (int)eWM_SYSCOMMAND.SC_MOVE, (int)MenuItemEvent.MF_DISABLED);
+				cMain.RemoveMenu(systemMenu, (int)eWM_SYSCOMMAND.SC_MAXIMIZE, (int)MenuItemEvent.MF_DISABLED);
+				cMain.RemoveMenu(systemMenu, (int)eWM_SYSCOMMAND.SC_SIZE, (int)MenuItemEvent.MF_DISABLED);
 			}
 			catch (Exception ex)
 			{
@@ -2926,9 +2834,7 @@ namespace Hosting
 		}
 		private void OnLanguageChoice(string choiceStr)
 		{
-			cPatcherSettings.tLanguagePair language = cPatcherSettings.Language;
-			string text = language.ToString();
-			if (choiceStr.ToUpper() != text.ToUpper())
+			if (choiceStr.ToUpper() != cPatcherSettings.Language.ToString().ToUpper())
 			{
 				this.RuntimeLanguageChange(choiceStr);
 			}
@@ -2963,9 +2869,6 @@ namespace Hosting
 		private static extern int RemoveMenu(IntPtr hmenu, int npos, int wflags);
 		[DllImport("user32.dll", EntryPoint = "DrawMenuBar")]
 		private static extern int DrawMenuBar(IntPtr hwnd);
-		/// <summary>
-		/// InitSysMenu and WndProc use these commands as raw numbers.
-		/// </summary>
 		public enum eWM_SYSCOMMAND
 		{
 			SC_SIZE = 61440,
@@ -3009,9 +2912,6 @@ namespace Hosting
 			MF_GRAYED,
 			MF_DISABLED
 		}
-		/// <summary>
-		/// WndProc switches on the raw numbers; these names are the key.
-		/// </summary>
 		public enum WindowMessages
 		{
 			WM_MOVE = 3,
