@@ -45,7 +45,7 @@ namespace Hosting
             Exception exception = null;
 
             // A region with no downloaded file is a failure, and it carries no exception detail.
-            if (!RegionSelection.EnvironmentGameTempPathsPerRegion.TryGetValue(region, out string fileHandle))
+            if (!RegionSelection.EnvironmentGameTempPathsPerRegion.TryGetValue(region, out string tempPath))
             {
                 RegionSelection.ErrorFileCopyFailed = true;
             }
@@ -56,7 +56,7 @@ namespace Hosting
                     // Creates the target folder if missing, since File.Copy does not create
                     // directories.
                     Directory.CreateDirectory(Path.GetDirectoryName(RegionSelection.EnvironmentGameCopyTargetPath));
-                    File.Copy(fileHandle, RegionSelection.EnvironmentGameCopyTargetPath, overwrite: true);
+                    File.Copy(tempPath, RegionSelection.EnvironmentGameCopyTargetPath, overwrite: true);
 
                     cLog.Warning("CopyEnvironmentGameForRegionInToPlace succeeded");
 

@@ -27,17 +27,17 @@ namespace Hosting
                 }
 
 
-                Type[] _Class = { typeof(String), type.MakeByRefType() };
-                MethodInfo TryParse = type.GetMethod("TryParse", _Class);
+                Type[] aParameterTypes = { typeof(String), type.MakeByRefType() };
+                MethodInfo TryParse = type.GetMethod("TryParse", aParameterTypes);
 
                 if (null == TryParse) throw new InvalidOperationException(String.Format("A methon named 'TryParse' does not exist for the '{0}' Type.", type.FullName));
 
-                Object[] _Method = { str, null };
+                Object[] aArguments = { str, null };
 
                 // The second slot of the argument array receives the out value from TryParse.
-                if ((bool)TryParse.Invoke(typeof(T), _Method) == false) throw new InvalidCastException();
+                if ((bool)TryParse.Invoke(typeof(T), aArguments) == false) throw new InvalidCastException();
 
-                return (T)_Method[1];
+                return (T)aArguments[1];
             }
             catch (Exception ex)
             {

@@ -509,13 +509,13 @@ namespace Hosting
                                 // than once, and it must read from the reader's current position.
                                 if (listXmlSubNames.ContainsKey(reader.Name))
                                 {
-                                    // sFunctor is a struct, so X is a copy. Setting bIsSuccess
-                                    // only sticks because the copy is written back into the
-                                    // dictionary on the next lines.
-                                    sFunctor X = listXmlSubNames[reader.Name];
-                                    X.xmlDelegate(reader);
-                                    X.bIsSuccess = true;
-                                    listXmlSubNames[reader.Name] = X;
+                                    // sFunctor is a struct, so functor is a copy. Setting
+                                    // bIsSuccess only sticks because the copy is written back
+                                    // into the dictionary on the next lines.
+                                    sFunctor functor = listXmlSubNames[reader.Name];
+                                    functor.xmlDelegate(reader);
+                                    functor.bIsSuccess = true;
+                                    listXmlSubNames[reader.Name] = functor;
                                 }
                             }
 

@@ -51,16 +51,16 @@ namespace Hosting
 			return cLocalization.GetDic(ref m_strLocalization, strKey);
 		}
 
-		/// <summary>
-		/// Returns the key whose sorted position matches the index, not the dictionary value. The
-		/// index wraps with modulo, so with 2 languages index 5 gives the second one. An empty
-		/// language table throws because the modulo divides by zero.
-		/// </summary>
 		public static string GetLanguage(string strKey)
 		{
 			return cLocalization.GetDic(ref m_strLanguage, strKey);
 		}
 
+		/// <summary>
+		/// Returns the key whose sorted position matches the index, not the dictionary value. The
+		/// index wraps with modulo, so with 2 languages index 5 gives the second one. An empty
+		/// language table throws because the modulo divides by zero.
+		/// </summary>
 		public static string GetLanguage(int nKeyIndex)
 		{
 			List<string> keys = new List<string>(m_strLanguage.Keys);

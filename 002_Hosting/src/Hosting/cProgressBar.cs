@@ -47,9 +47,9 @@ namespace Hosting
 
         }
 
-        public void Set(Bitmap  sb,Bitmap sk)
+        public void Set(Bitmap bmpEmpty, Bitmap bmpFull)
         {
-            m_bmpBar = sk ;
+            m_bmpBar = bmpFull;
             // The fill image sets the control size; the SizeChanged handler then resizes
             // picProgress to match.
             this.Width = m_bmpBar.Width;
@@ -57,7 +57,7 @@ namespace Hosting
 
             Bitmap bm = new Bitmap(this.Width, this.Height);
             Graphics g = Graphics.FromImage(bm);
-            g.DrawImageUnscaled(sb, 0, 0);
+            g.DrawImageUnscaled(bmpEmpty, 0, 0);
             picProgress.BackgroundImage = bm;
             g.Dispose();
         }
