@@ -11,7 +11,7 @@ mkdir -p build/reports
 mono stubs/PatchServer/bin/Debug/net48/PatchServer.exe serve build/reports "$PORT" > build/reports.log 2>&1 &
 SERVER_PID=$!
 trap 'kill $SERVER_PID' EXIT
-cd 002_Hosting/bin/Debug/net48
+cd Hosting/bin/Debug/net48
 [ $# -gt 0 ] || set -- -type crash -title "STFU Error Report" -summary "Sample crash" -file environment.config -file launcher.config
 export LD_LIBRARY_PATH=$PWD
 RUN='mono BugReport.exe -url http://127.0.0.1:'$PORT'/report "$@"'

@@ -5,7 +5,7 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 PORT=${PORT:-8080}
-dotnet build 002_Hosting -v q -nologo
+dotnet build Hosting -v q -nologo
 dotnet build 001_BugReport -v q -nologo
 dotnet build stubs/PatchServer -v q -nologo
 dotnet build stubs/Game -v q -nologo
@@ -13,7 +13,7 @@ dotnet build stubs/SampleInstaller -v q -nologo
 dotnet build stubs/SampleSetup -v q -nologo
 SERVER="mono $PWD/stubs/PatchServer/bin/Debug/net48/PatchServer.exe"
 rm -rf build && mkdir -p build/sample/Launcher build/server
-cp -r 002_Hosting/bin/Debug/net48/. build/sample/Launcher
+cp -r Hosting/bin/Debug/net48/. build/sample/Launcher
 sed -i "s|127.0.0.1:8080|127.0.0.1:$PORT|; s|CrashReportURL=\"\"|CrashReportURL=\"http://127.0.0.1:$PORT/report\"|; s|LogReportURL=\"\"|LogReportURL=\"http://127.0.0.1:$PORT/report\"|; s|Reporter=\"\"|Reporter=\"STFU Launcher\"|g; s|LogReportEnabled=\"False\"|LogReportEnabled=\"True\"|" build/sample/Launcher/environment.config
 # The sample client
 cd build/sample
