@@ -278,8 +278,8 @@ namespace BugReport
 			Log("Question:          " + Question);
 			Log("Answer:            " + Answer);
 			Log("Files:             " + string.Join(", ", Attachments.ToArray()));
-			Log("DxDiag:            " + DxdiagFileName.ToString());
-			Log("Log:               " + LogFileName.ToString());
+			Log("DxDiag:            " + DxdiagFileName);
+			Log("Log:               " + LogFileName);
 			Log("Quiet:             " + Quiet.ToString());
 			Log("ErrorCode:         " + ErrorCode);
 			Log("User build:        " + IsUserBuild.ToString());
@@ -320,8 +320,8 @@ namespace BugReport
 			lblTitle.Text = lblTitle.Text.Replace("{Param: HEADER}", Header);
 			lblLowerDesc.Text = lblLowerDesc.Text.Replace("{Param: DESCRIPTION}", Description);
 			linkViewData.Text = linkViewData.Text.Replace("{Param: LINK}", Link);
-			label1.Text = label1.Text.Replace("{Param: LINKTEXT}", LinkText);
-			label2.Text = label2.Text.Replace("{Param: QUESTION}", Question);
+			lblLinkText.Text = lblLinkText.Text.Replace("{Param: LINKTEXT}", LinkText);
+			lblQuestion.Text = lblQuestion.Text.Replace("{Param: QUESTION}", Question);
 
 			cmdSend.Focus();
 		}
@@ -640,7 +640,7 @@ namespace BugReport
 						// Only the last 64 KiB is scanned. For a 200,000-byte log, reading starts
 						// at 134,464; smaller files start at 0. The first line read may be
 						// partial.
-						long position = (long)log.BaseStream.Position - 64 * 1024; //last x bytes or last expectedpos - max error bytes expected
+						long position = log.BaseStream.Position - 64 * 1024; //last x bytes or last expectedpos - max error bytes expected
 						log.BaseStream.Seek(Math.Max(position, 0), SeekOrigin.Begin);
 						// The reader's buffer is discarded because the seek moved the base stream
 						// under it.
@@ -713,9 +713,9 @@ namespace BugReport
 		{
 			Log("Translating words...");
 			lblTitle.Text = cLocalization.ExchangeWords(lblTitle.Text);
-			label2.Text = cLocalization.ExchangeWords(label2.Text);
+			lblQuestion.Text = cLocalization.ExchangeWords(lblQuestion.Text);
 			linkViewData.Text = cLocalization.ExchangeWords(linkViewData.Text);
-			label1.Text = cLocalization.ExchangeWords(label1.Text);
+			lblLinkText.Text = cLocalization.ExchangeWords(lblLinkText.Text);
 			lblLowerDesc.Text = cLocalization.ExchangeWords(lblLowerDesc.Text);
 			cmdNoSend.Text = cLocalization.ExchangeWords(cmdNoSend.Text);
 			cmdSend.Text = cLocalization.ExchangeWords(cmdSend.Text);
@@ -817,8 +817,8 @@ namespace BugReport
 			this.tableLayoutPanel1 = new System.Windows.Forms.TableLayoutPanel();
 			this.linkViewData = new System.Windows.Forms.LinkLabel();
 			this.lblLowerDesc = new System.Windows.Forms.Label();
-			this.label2 = new System.Windows.Forms.Label();
-			this.label1 = new System.Windows.Forms.Label();
+			this.lblQuestion = new System.Windows.Forms.Label();
+			this.lblLinkText = new System.Windows.Forms.Label();
 			this.cmdSend = new System.Windows.Forms.Button();
 			this.Testbutton1 = new System.Windows.Forms.Button();
 			this.cmdNoSend = new System.Windows.Forms.Button();
@@ -923,10 +923,10 @@ namespace BugReport
 			this.tableLayoutPanel1.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle());
 			this.tableLayoutPanel1.Controls.Add(this.linkViewData, 0, 1);
 			this.tableLayoutPanel1.Controls.Add(this.lblLowerDesc, 0, 0);
-			// label2 spans both columns from the first, where it is drawn (Mono's layout refuses a
-			// span that runs past the last column).
-			this.tableLayoutPanel1.Controls.Add(this.label2, 0, 2);
-			this.tableLayoutPanel1.Controls.Add(this.label1, 1, 1);
+			// lblQuestion spans both columns from the first, where it is drawn (Mono's layout
+			// refuses a span that runs past the last column).
+			this.tableLayoutPanel1.Controls.Add(this.lblQuestion, 0, 2);
+			this.tableLayoutPanel1.Controls.Add(this.lblLinkText, 1, 1);
 			this.tableLayoutPanel1.Location = new System.Drawing.Point(3, 3);
 			this.tableLayoutPanel1.Name = "tableLayoutPanel1";
 			this.tableLayoutPanel1.RowCount = 3;
@@ -959,28 +959,28 @@ namespace BugReport
 			this.lblLowerDesc.TabIndex = 10;
 			this.lblLowerDesc.Text = "{Param: DESCRIPTION}";
 			// 
-			// label2
+			// lblQuestion
 			// 
-			this.label2.AutoEllipsis = true;
-			this.label2.AutoSize = true;
-			this.tableLayoutPanel1.SetColumnSpan(this.label2, 2);
-			this.label2.Dock = System.Windows.Forms.DockStyle.Bottom;
-			this.label2.Location = new System.Drawing.Point(0, 73);
-			this.label2.Margin = new System.Windows.Forms.Padding(0, 0, 3, 0);
-			this.label2.Name = "label2";
-			this.label2.Size = new System.Drawing.Size(554, 13);
-			this.label2.TabIndex = 11;
-			this.label2.Text = "{Param: QUESTION}";
+			this.lblQuestion.AutoEllipsis = true;
+			this.lblQuestion.AutoSize = true;
+			this.tableLayoutPanel1.SetColumnSpan(this.lblQuestion, 2);
+			this.lblQuestion.Dock = System.Windows.Forms.DockStyle.Bottom;
+			this.lblQuestion.Location = new System.Drawing.Point(0, 73);
+			this.lblQuestion.Margin = new System.Windows.Forms.Padding(0, 0, 3, 0);
+			this.lblQuestion.Name = "lblQuestion";
+			this.lblQuestion.Size = new System.Drawing.Size(554, 13);
+			this.lblQuestion.TabIndex = 11;
+			this.lblQuestion.Text = "{Param: QUESTION}";
 			// 
-			// label1
+			// lblLinkText
 			// 
-			this.label1.AutoSize = true;
-			this.label1.Location = new System.Drawing.Point(75, 44);
-			this.label1.Margin = new System.Windows.Forms.Padding(0, 0, 3, 0);
-			this.label1.Name = "label1";
-			this.label1.Size = new System.Drawing.Size(103, 13);
-			this.label1.TabIndex = 10;
-			this.label1.Text = "{Param: LINKTEXT}";
+			this.lblLinkText.AutoSize = true;
+			this.lblLinkText.Location = new System.Drawing.Point(75, 44);
+			this.lblLinkText.Margin = new System.Windows.Forms.Padding(0, 0, 3, 0);
+			this.lblLinkText.Name = "lblLinkText";
+			this.lblLinkText.Size = new System.Drawing.Size(103, 13);
+			this.lblLinkText.TabIndex = 10;
+			this.lblLinkText.Text = "{Param: LINKTEXT}";
 			// 
 			// cmdSend
 			// 
@@ -1066,9 +1066,9 @@ namespace BugReport
 		private System.Windows.Forms.Button cmdNoSend;
 		private System.Windows.Forms.Button cmdSend;
 		private System.Windows.Forms.Label lblLowerDesc;
-		private System.Windows.Forms.Label label1;
+		private System.Windows.Forms.Label lblLinkText;
 		private System.Windows.Forms.LinkLabel linkViewData;
-		private System.Windows.Forms.Label label2;
+		private System.Windows.Forms.Label lblQuestion;
 		private System.Windows.Forms.TextBox txtCustomReport;
 		private System.Windows.Forms.Button Testbutton1;
 		private System.Windows.Forms.TableLayoutPanel tableLayoutPanel1;

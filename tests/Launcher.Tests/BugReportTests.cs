@@ -178,7 +178,7 @@ namespace Launcher.Tests
 				frmReport report = new frmReport(new[] { "-url", "http://127.0.0.1:1/report", "-type", "crash" });
 				typeof(frmReport).GetMethod("frmReport_Load", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(report, new object[] { null, EventArgs.Empty });
 				Assert.Equal("Отчёт об ошибке STFU", report.Text);
-				Assert.Equal("Что вы делали, когда возникла проблема?", Field<Label>(report, "label2").Text);
+				Assert.Equal("Что вы делали, когда возникла проблема?", Field<Label>(report, "lblQuestion").Text);
 			}
 			finally
 			{
