@@ -5,7 +5,7 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 PORT=${PORT:-8080}
-dotnet build 001_BugReport -v q -nologo
+dotnet build BugReport -v q -nologo
 dotnet build stubs/PatchServer -v q -nologo
 mkdir -p build/reports
 mono stubs/PatchServer/bin/Debug/net48/PatchServer.exe serve build/reports "$PORT" > build/reports.log 2>&1 &

@@ -6,7 +6,7 @@ set -euo pipefail
 cd "$(dirname "$0")/.."
 PORT=${PORT:-8080}
 dotnet build Hosting -v q -nologo
-dotnet build 001_BugReport -v q -nologo
+dotnet build BugReport -v q -nologo
 dotnet build stubs/PatchServer -v q -nologo
 dotnet build stubs/Game -v q -nologo
 dotnet build stubs/SampleInstaller -v q -nologo
