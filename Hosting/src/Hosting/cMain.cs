@@ -2346,10 +2346,6 @@ namespace Hosting
 					int nButtonCenterX = this.btnLanguage.Location.X + this.btnLanguage.Size.Width / 2;
 					int nOffset = this.btnLanguage.Location.X + this.m_LanguageForm.Size.Width / 2 - nButtonCenterX;
 					int x = base.Location.X + this.btnLanguage.Location.X - nOffset;
-					if (0 > nOffset)
-					{
-						x = base.Location.X + this.btnLanguage.Location.X - nOffset;
-					}
 					this.m_LanguageForm.Location = new Point(x, base.Location.Y + this.btnLanguage.Location.Y - this.m_LanguageForm.Size.Height);
 					this.m_LanguageForm.ButtonsRearrangeContainer();
 				}
@@ -2419,10 +2415,6 @@ namespace Hosting
 					int nButtonCenterX = this.btnRegion.Location.X + this.btnRegion.Size.Width / 2;
 					int nOffset = this.btnRegion.Location.X + this.m_RegionForm.Size.Width / 2 - nButtonCenterX;
 					int x = base.Location.X + this.btnRegion.Location.X - nOffset;
-					if (0 > nOffset)
-					{
-						x = base.Location.X + this.btnRegion.Location.X - nOffset;
-					}
 					this.m_RegionForm.Location = new Point(x, base.Location.Y + this.btnRegion.Location.Y - this.m_RegionForm.Size.Height);
 					this.m_RegionForm.ButtonsRearrangeContainer();
 				}
